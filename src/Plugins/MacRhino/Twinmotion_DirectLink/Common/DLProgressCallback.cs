@@ -1,0 +1,22 @@
+using System.Runtime.InteropServices;
+
+namespace DL4Rhino
+{
+  public class DLProgressCallback
+  {
+    public DLProgressCallback.Callback mCallbackInstance { get; private set; }
+
+    public DLProgressCallback()
+    {
+      mCallbackInstance = new Callback(Handler);
+    }
+
+    public delegate int Callback([MarshalAs(UnmanagedType.LPWStr)] string text);
+
+    private int Handler(string text)
+    {
+      DBTools.TraceF("{0}", (object) text);
+      return 0;
+    }
+  }
+}

@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Specialized;
+using System.Runtime.InteropServices;
+using Rhino.DocObjects;
+using Rhino.Geometry;
+using Rhino.Render;
+
+namespace DL4Rhino
+{
+  public class MTMaterial
+  {
+    public enum EMappingMode
+    {
+      kUnknow,
+      kUV,
+      kWCS,
+      kWCSBox
+    }
+
+    public MTMaterial.EMappingMode mTextureProjectionMode = EMappingMode.kUV;
+    private static double kTolerance = 1000000.0;
+    private ulong mTimeStamp;
+
+    public Rhino.DocObjects.Material mMaterial { get; private set; }
+
+    public MTMaterial(Rhino.DocObjects.Material inMaterial)
+    {
+      if (inMaterial == null)
+        throw new NullReferenceException("material is null in DL4Rhino.MTMaterial.MTMaterial");
+
+      mMaterial = inMaterial;
+      Rhino.Render.RenderMaterial renderMaterial = mMaterial.RenderMaterial;
+      if (renderMaterial != null)
+      {
+        RenderTexture textureFromUsage = renderMaterial.GetTextureFromUsage(RenderMaterial.StandardChildSlots.Diffuse);
+        if (textureFromUsage != null)
+        {
+          switch (textureFromUsage.GetProjectionMode())
+          {
+            case Rhino.Render.TextureProjectionMode.View:
+            case Rhino.Render.TextureProjectionMode.Emap:
+            case Rhino.Render.TextureProjectionMode.Screen:
+              mTextureProjectionMode = MTMaterial.EMappingMode.kUnknow;
+              break;
+            case Rhino.Render.TextureProjectionMode.MappingChannel:
+              mTextureProjectionMode = MTMaterial.EMappingMode.kUV;
+              break;
+            case Rhino.Render.TextureProjectionMode.Wcs:
+              mTextureProjectionMode = MTMaterial.EMappingMode.kWCS;
+              break;
+            case Rhino.Render.TextureProjectionMode.WcsBox:
+              mTextureProjectionMode = MTMaterial.EMappingMode.kWCSBox;
+              break;
+          }
+          DBTools.TraceF("MTMaterial - \"{0}\" mode={1}", (object) ((RenderContent) textureFromUsage).Name, (object) mTextureProjectionMode);
+        }
+      }
+      mTimeStamp = DLTools.GetCurrentTimeStamp();
+    }
+
+    private static bool CompareTextures(Rhino.DocObjects.Texture t1, Rhino.DocObjects.Texture t2)
+    {
+      if (t1 == null)
+        return t2 == null;
+      if (t2 != null && t1.FileName == t2.FileName && (t1.WrapU == t2.WrapU && t1.WrapV == t2.WrapV) && (t1.WrapW == t2.WrapW && t1.UvwTransform == t2.UvwTransform))
+        return true;
+      else
+        return false;
+    }
+
+    public override bool Equals(object inOther)
+    {
+      MTMaterial mtMaterial = (MTMaterial) inOther;
+      if (mMaterial == null)
+        return mtMaterial.mMaterial == null;
+      if (mtMaterial.mMaterial == null)
+        return false;
+      bool flag1 = mMaterial.DiffuseColor == mtMaterial.mMaterial.DiffuseColor && mMaterial.AmbientColor == mtMaterial.mMaterial.AmbientColor && (mMaterial.SpecularColor == mtMaterial.mMaterial.SpecularColor && (double) Math.Abs(Math.Floor(mMaterial.Reflectivity * MTMaterial.kTolerance + 0.5) - Math.Floor(mtMaterial.mMaterial.Reflectivity * MTMaterial.kTolerance + 0.5)) < (double) float.Epsilon && ((double) Math.Abs(Math.Floor(mMaterial.IndexOfRefraction * MTMaterial.kTolerance + 0.5) - Math.Floor(mtMaterial.mMaterial.IndexOfRefraction * MTMaterial.kTolerance + 0.5)) < (double) float.Epsilon && (double) Math.Abs(Math.Floor(mMaterial.Transparency * MTMaterial.kTolerance + 0.5) - Math.Floor(mtMaterial.mMaterial.Transparency * MTMaterial.kTolerance + 0.5)) < (double) float.Epsilon)) && mMaterial.Name == mtMaterial.mMaterial.Name;
+      if (flag1)
+      {
+        flag1 = MTMaterial.CompareTextures(mMaterial.GetBitmapTexture(), mtMaterial.mMaterial.GetBitmapTexture());
+        if (flag1)
+        {
+          flag1 = MTMaterial.CompareTextures(mMaterial.GetBumpTexture(), mtMaterial.mMaterial.GetBumpTexture());
+          if (flag1)
+            flag1 = MTMaterial.CompareTextures(mMaterial.GetTransparencyTexture(), mtMaterial.mMaterial.GetTransparencyTexture());
+        }
+      }
+      return flag1;
+    }
+
+    private static int GetTextureHashCode(Rhino.DocObjects.Texture t)
+    {
+      int num = 0;
+      if (t != null)
+      {
+        if (t.FileName != null)
+          num += t.FileName.GetHashCode();
+        int wrapU = (int) t.WrapU;
+        int hashCode1 = wrapU.GetHashCode();
+        wrapU = (int) t.WrapV;
+        int hashCode2 = wrapU.GetHashCode();
+        wrapU = (int) t.WrapW;
+        int hashCode3 = wrapU.GetHashCode();
+        num = num + hashCode1 + hashCode2 + hashCode3;
+        num += t.UvwTransform.GetHashCode();
+      }
+      return num;
+    }
+
+    public override int GetHashCode()
+    {
+      int num = 0;
+      if (mMaterial != null)
+      {
+        num = num + mMaterial.DiffuseColor.GetHashCode() + mMaterial.AmbientColor.GetHashCode() + mMaterial.SpecularColor.GetHashCode() + Math.Floor(mMaterial.Reflectivity * MTMaterial.kTolerance + 0.5).GetHashCode() + Math.Floor(mMaterial.IndexOfRefraction * MTMaterial.kTolerance + 0.5).GetHashCode() + Math.Floor(mMaterial.Transparency * MTMaterial.kTolerance + 0.5).GetHashCode();
+        if (mMaterial.Name != null)
+          num += mMaterial.Name.GetHashCode();
+        int textureHashCode1 = MTMaterial.GetTextureHashCode(mMaterial.GetBitmapTexture());
+        int textureHashCode2 = MTMaterial.GetTextureHashCode(mMaterial.GetBumpTexture());
+        int textureHashCode3 = MTMaterial.GetTextureHashCode(mMaterial.GetTransparencyTexture());
+        num = num + textureHashCode1 + textureHashCode2 + textureHashCode3;
+      }
+      return num;
+    }
+
+    public static string StringForTexture(Rhino.DocObjects.Texture t)
+    {
+      string str = "";
+      if (t != null)
+      {
+        if (t.FileName != null)
+          str += t.FileName;
+        string textureString1 = t.TextureType.ToString();
+        string textureString2 = t.WrapU.ToString();
+        string textureString3 = t.WrapV.ToString();
+        string textureString4 = t.WrapW.ToString();
+        str = str + textureString1 + textureString2 + textureString3 + textureString4;
+        str += t.UvwTransform.ToString();
+      }
+      return str;
+    }
+
+    public Guid GuidFromHashCode()
+    {
+      string inObject = mMaterial.DiffuseColor.ToArgb().ToString() + mMaterial.AmbientColor.ToArgb().ToString() + mMaterial.SpecularColor.ToArgb().ToString() + Math.Floor(mMaterial.Reflectivity * MTMaterial.kTolerance + 0.5).ToString() + Math.Floor(mMaterial.IndexOfRefraction * MTMaterial.kTolerance + 0.5).ToString() + Math.Floor(mMaterial.Transparency * MTMaterial.kTolerance + 0.5).ToString();
+      if (mMaterial.Name != null)
+        inObject += mMaterial.Name;
+      string str = inObject + MTMaterial.StringForTexture(mMaterial.GetBitmapTexture()) + MTMaterial.StringForTexture(mMaterial.GetBumpTexture()) + MTMaterial.StringForTexture(mMaterial.GetTransparencyTexture());
+      return DLTools.GuidFromStringMD5(str);
+    }
+
+    private void AddTexture(DLDocSync inDoc, HandleRef mtMaterial, Rhino.DocObjects.Texture t)
+    {
+      if (t == null || !t.Enabled)
+        return;
+      string fileName = inDoc.mDoc.FindFile(t.FileName);
+      if (fileName == null)
+        fileName = t.FileName;
+      if (inDoc.mOptions.mUsePort && !string.IsNullOrWhiteSpace(inDoc.mOptions.mTexturePath))
+        fileName = inDoc.mOptions.mTexturePath + fileName;
+      bool transparency = mMaterial.AlphaTransparency;
+      DLNativeBridge.DLRhinoNative_Material_SetTextures(mtMaterial, fileName, (int) t.TextureType, t.WrapU == TextureUvwWrapping.Clamp, t.WrapV == TextureUvwWrapping.Clamp, t.WrapW == TextureUvwWrapping.Clamp, transparency, t.UvwTransform.ToFloatArray(true));
+    }
+
+    public void CreateMTMaterial(DLDocSync inDoc, int inMTMatId)
+    {
+      string name = mMaterial.Name;
+      if (name == null)
+        name = "Material #" + inMTMatId.ToString();
+      Guid guid = GuidFromHashCode();
+      HandleRef mtMaterial = new HandleRef((object) this, DLNativeBridge.DLRhinoNative_Material_New(inDoc.mSynchronizer, name, inMTMatId, guid.ToString(), mTimeStamp));
+      if (mtMaterial.Handle == IntPtr.Zero)
+        throw new ArgumentException("DL4Rhino.MTMaterial.CreateMTMaterial - MT material is null");
+      
+      double transparency = mMaterial.Transparency;
+      int argb = mMaterial.DiffuseColor.ToArgb();
+      if (transparency > 0.5 && argb == -16777216 /*black*/)
+      {
+        argb = mMaterial.TransparentColor.ToArgb();
+        transparency = 0.5;
+      }
+
+      DLNativeBridge.DLRhinoNative_Material_SetValues(mtMaterial, argb, mMaterial.AmbientColor.ToArgb(), mMaterial.SpecularColor.ToArgb(), mMaterial.Reflectivity, mMaterial.IndexOfRefraction, transparency);
+      
+      AddTexture(inDoc, mtMaterial, mMaterial.GetBitmapTexture());
+      AddTexture(inDoc, mtMaterial, mMaterial.GetBumpTexture());
+      AddTexture(inDoc, mtMaterial, mMaterial.GetTransparencyTexture());
+      
+      if (inDoc.mOptions.mUseTwinmotionMaterials)
+      {
+        DLSubstitution substitution = DLSubstitution.GetSubstitution(mMaterial);
+        if (substitution != null)
+          DLNativeBridge.DLRhinoNative_Material_SetSubstitution(mtMaterial, substitution.mTMGuid.ToString(), substitution.mModulate, substitution.mModulateColor.ToArgb());
+      }
+    }
+
+    public void Verbose(int inMTMatId)
+    {
+      DBTools.TraceF("Associate material \"{0}\" {1} {{{2}}}, {3}", (object) mMaterial.Name, (object) mMaterial.MaterialIndex, (object) mMaterial.Id, (object) inMTMatId);
+      DBTools.TraceF("\tColor Diffuse={0}, Ambiant={1}, Specular={2}, Transparency={3}", (object) mMaterial.DiffuseColor.ToString(), (object) mMaterial.AmbientColor.ToString(), (object) mMaterial.SpecularColor.ToString(), (object) mMaterial.Transparency);
+      Rhino.DocObjects.Texture[] textures = mMaterial.GetTextures();
+      if (textures != null && textures.GetLength(0) > 0)
+      {
+        DBTools.TraceF("\tHas {0} textures", (object) Convert.ToInt32(textures.GetLength(0)));
+        for (int index = 0; index < textures.GetLength(0); ++index)
+        {
+          Rhino.DocObjects.Texture texture = textures[index];
+          string str = texture.FileReference.FullPath;
+          DBTools.TraceF("\t\t{0}, Type={1}, Channel={2}", (object) str, (object) texture.TextureType, (object) texture.MappingChannelId);
+          if (texture.ApplyUvwTransform && !DLTools.IsIdentity(texture.UvwTransform))
+            DBTools.TraceF("\t\tTransform {0}", (object) texture.UvwTransform);
+          DBTools.TraceF("\t\tWrap U={0}, V={1}, W={2}", (object) texture.WrapU, (object) texture.WrapV, (object) texture.WrapW);
+        }
+      }
+      NameValueCollection userStrings = mMaterial.GetUserStrings();
+      if (userStrings == null || !userStrings.HasKeys())
+        return;
+      DBTools.TraceF("\t\tUser strings {0}", (object) userStrings);
+    }
+  }
+}
