@@ -1,7 +1,6 @@
 using System;
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Runtime;
 using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
 using Rhino.Display;
@@ -292,6 +291,8 @@ namespace DL4Rhino
       }
 
       DBTools.TraceF("Doc Objects count = {0}", doc.Objects.Count);
+      foreach (RhinoObject obj in doc.Objects)
+        ProcessObject("\t", obj);
 
       DumpMaterials();
     }

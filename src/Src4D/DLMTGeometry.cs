@@ -147,7 +147,7 @@ namespace DL4Rhino
         DLOptions options = inCollector.mDocSync.mOptions;
 
         Mesh[] meshes = null;
-        if (DLOptions.EMeshingQuality.kMeshingQualityPreview == options.mMeshingQuality && DLOptions.EMeshing.kUser == options.mMeshing)
+        if (DLOptions.EMeshingQuality.kDefault == options.mMeshingQuality && DLOptions.EMeshing.kObject == options.mMeshing)
           meshes = inObject.GetMeshes(MeshType.Render);
         if (null == meshes || meshes.Length == 0) {
           MeshingParameters meshingParams = inCollector.mDocSync.mMeshingParameters[(int)options.mMeshingQuality];

@@ -75,7 +75,7 @@ namespace DL4Rhino
     {
       if(null == mMesh) throw new NullReferenceException("DL4Rhino.DLMTMesh.GetCount is null");
       int result = mMesh.Vertices.Count + mMesh.Faces.Count;
-      if (MTMaterial.EMappingMode.kNone != mMappingMode) result += mMesh.Faces.Count;
+      if (MTMaterial.EMappingMode.kUnknow != mMappingMode) result += mMesh.Faces.Count;
       if(null != mMesh.Normals) result += mMesh.Normals.Count;
       return result;
     }
@@ -142,7 +142,7 @@ namespace DL4Rhino
 
     void CreateUV(DLObjectBuilder ioObjBuilder)
     {
-      if (MTMaterial.EMappingMode.kNone != mMappingMode) {
+      if (MTMaterial.EMappingMode.kUnknow != mMappingMode) {
         bool tr = !DLTools.IsIdentity(mUVMatrix);
         int nbFace = mMesh.Faces.Count;
         Rhino.Geometry.Collections.MeshTextureCoordinateList uvs = null;
@@ -189,7 +189,7 @@ namespace DL4Rhino
             else {
               pt = (Rhino.Geometry.Point3d)mMesh.Vertices[index];
               if (null != nmls)
-                pt = Rhino.Render.RenderTexture.GetWcsBoxMapping(pt, n);
+                pt = WcsBoxMapping(pt, n);
               if (tr) pt = mUVMatrix * pt;
               pt2 = new Rhino.Geometry.Point2f((float)pt.X, (float)pt.Y);
               pts[i] = pt2;
@@ -205,7 +205,7 @@ namespace DL4Rhino
       string infos = "";
       int nbVertice = mMesh.Vertices.Count;
       int nbFace = mMesh.Faces.Count;
-      int texCoord = MTMaterial.EMappingMode.kNone == mMappingMode ? 0 : nbFace;
+      int texCoord = MTMaterial.EMappingMode.kUnknow == mMappingMode ? 0 : nbFace;
       int nbNormals = 0;
       if (null != mMesh.Normals) {
         nbNormals = mMesh.Normals.Count;

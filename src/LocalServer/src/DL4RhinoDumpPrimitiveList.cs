@@ -1,4 +1,3 @@
-using DL4.Properties;
 using System;
 
 using Rhino;

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
-using Rhino.Input;
 using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Runtime;
 using Rhino.DocObjects;
 using Rhino.Display;
 

@@ -12,7 +12,7 @@ namespace DL4Rhino
         public CBSubUpdate mCBSubUpdate { get; private set; }
         protected uint mDocSerialNumber;
 
-        public abstract void StartPhase(String inPhaseName, int inMaxValue, int inCurrentValue);
+        public abstract void StartPhase(String inPhaseName, int inMaxValue = 0, int inCurrentValue = 0);
         public abstract void StartSubPhase(String inSubPhaseName, int inSubMaxValue, int inCurrentSubValue);
 
         public abstract void Update(int inNewValue);

@@ -3,8 +3,6 @@ using System.IO;
 using Eto.Drawing;
 using Rhino;
 using Rhino.Commands;
-using Rhino.Input;
-using Rhino.Input.Custom;
 using Rhino.Geometry;
 using Rhino.PlugIns;
 using Rhino.UI;
