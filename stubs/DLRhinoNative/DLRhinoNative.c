@@ -611,14 +611,13 @@ static int cmp_int(const void *a, const void *b) {
     return (*(const int *)a > *(const int *)b) - (*(const int *)a < *(const int *)b);
 }
 
-/* The distinct material ids (front and back, negative = none) of the triangles, ascending. */
-static void put_materials(FILE *f, const Object *o) {
-    int *ids = malloc(((size_t)o->t.n / 5 * 2 + 1) * sizeof(int)), n = 0, shown = 0;
+/* The distinct front (column 3) or back (column 4) material ids of the triangles, ascending; negative = none. */
+static void put_materials(FILE *f, const char *key, const Object *o, int column) {
+    int *ids = malloc(((size_t)o->t.n / 5 + 1) * sizeof(int)), n = 0, shown = 0;
     for (int i = 0; i < o->t.n; i += 5)
-        for (int k = 3; k <= 4; k++)
-            if (o->t.at[i + k] >= 0) ids[n++] = o->t.at[i + k];
+        if (o->t.at[i + column] >= 0) ids[n++] = o->t.at[i + column];
     qsort(ids, n, sizeof(int), cmp_int);
-    fputs("\tmaterials=", f);
+    fprintf(f, "\t%s=", key);
     for (int i = 0; i < n; i++)
         if (i == 0 || ids[i] != ids[i - 1]) fprintf(f, shown++ ? ",%d" : "%d", ids[i]);
     if (n == 0) fputc('-', f);
@@ -647,7 +646,8 @@ static void write_lines(FILE *f, Sync *s, Scene *sc, int mode) {
         if (o->instanceOf) put(f, "instanceof", o->instanceOf);
         else {
             fprintf(f, "\tvertices=%d\ttriangles=%d\tuvs=%d\tnormals=%d", o->v.n / 3, o->t.n / 5, o->uv.n / 2, o->n.n / 3);
-            put_materials(f, o);
+            put_materials(f, "materials", o, 3);
+            put_materials(f, "backmaterials", o, 4);
             fprintf(f, "\tdoublesided=%d", o->doubleSide);
         }
         put_matrix(f, "transform", o->m);

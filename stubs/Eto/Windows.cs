@@ -103,7 +103,8 @@ namespace Eto.Forms
             // Hand WinForms only an owner that is shown, alive and not this dialog.
             var ownerForm = owner?.ControlObject;
             if (ownerForm == form || ownerForm?.IsDisposed == true || ownerForm?.Visible == false) ownerForm = null;
-            if (DisplayMode == DialogDisplayMode.Attached || form.StartPosition == WF.FormStartPosition.CenterParent)
+            // Centred on the owner after RestorePosition() or when Attached; a Manual position set on ControlObject is kept.
+            if (form.StartPosition == WF.FormStartPosition.CenterParent || (DisplayMode == DialogDisplayMode.Attached && form.StartPosition != WF.FormStartPosition.Manual))
                 form.StartPosition = ownerForm != null ? WF.FormStartPosition.CenterParent : WF.FormStartPosition.CenterScreen;
             closedByCode = false;
             form.PerformLayout();

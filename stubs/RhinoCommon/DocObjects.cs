@@ -242,6 +242,9 @@ namespace Rhino.DocObjects
     public override ObjectType ObjectType { get { return ObjectType.Mesh; } }
     public Mesh MeshGeometry { get { return (Mesh)Geometry; } }
     public override Mesh[] GetMeshes(MeshType meshType) { return new Mesh[] { MeshGeometry }; }
+
+    /// <summary>A mesh object renders with its own mesh.</summary>
+    public override int CreateMeshes(MeshType meshType, MeshingParameters parameters, bool ignoreCustomParameters) { return 1; }
   }
 
   public class BrepObject : RhinoObject
