@@ -106,14 +106,6 @@ namespace Eto.Forms
 
         public static implicit operator TableCell(Control control) => control == null ? null : new TableCell(control);
         public static implicit operator TableCell(WF.Control control) => control == null ? null : new TableCell(control);
-
-        /// <summary>A WinForms ComboBox does not size itself: make it wide enough for its longest item.</summary>
-        internal static void FitComboBox(WF.ComboBox combo)
-        {
-            int text = 0;
-            foreach (var item in combo.Items) text = Math.Max(text, WF.TextRenderer.MeasureText(combo.GetItemText(item), combo.Font).Width);
-            combo.Width = Math.Max(combo.Width, text + WF.SystemInformation.VerticalScrollBarWidth + 10);
-        }
     }
 
     public class TableRow
@@ -174,13 +166,21 @@ namespace Eto.Forms
                     if (native == null) { stretch[c] |= !empty; continue; }
                     native.Margin = new WF.Padding(c > 0 ? spacing.Width : 0, r > 0 ? spacing.Height : 0, 0, 0);
                     native.Anchor = WF.AnchorStyles.Left | WF.AnchorStyles.Right;
-                    if (native is WF.ComboBox combo) TableCell.FitComboBox(combo);
+                    if (native is WF.ComboBox combo) FitComboBox(combo);
                     table.Controls.Add(native, c, r);
                 }
             }
             foreach (var s in stretch)
                 table.ColumnStyles.Add(s ? new WF.ColumnStyle(WF.SizeType.Percent, 100) : new WF.ColumnStyle(WF.SizeType.AutoSize));
             table.ResumeLayout(true);
+        }
+
+        /// <summary>A WinForms ComboBox does not size itself: make it wide enough for its longest item.</summary>
+        static void FitComboBox(WF.ComboBox combo)
+        {
+            int text = 0;
+            foreach (var item in combo.Items) text = Math.Max(text, WF.TextRenderer.MeasureText(combo.GetItemText(item), combo.Font).Width);
+            combo.Width = Math.Max(combo.Width, text + WF.SystemInformation.VerticalScrollBarWidth + 10);
         }
     }
 

@@ -36,7 +36,7 @@ namespace Eto.Forms
         protected Window() : base(new FormHost { AutoFit = true }) { }
 
         public new WF.Form ControlObject => (WF.Form)base.ControlObject;
-        FormHost Frame => (FormHost)base.ControlObject;
+        private protected FormHost Frame => (FormHost)base.ControlObject;
 
         public string Title { get => Frame.Text; set => Frame.Text = value; }
 
@@ -47,16 +47,13 @@ namespace Eto.Forms
             set { Frame.AutoFit = false; Frame.ClientSize = value.ToSD(); }
         }
 
-        /// <summary>Places the window centred on its owner (or the screen) when shown.</summary>
-        public void RestorePosition() => Frame.StartPosition = WF.FormStartPosition.CenterParent;
-
         public virtual void Close() => Frame.Close();
     }
 
     /// <summary>A top-level, resizable window.</summary>
     public class Form : Window
     {
-        public void Show() { ((FormHost)base.ControlObject).Fit(); ControlObject.Show(); }
+        public void Show() { Frame.Fit(); Frame.Show(); }
     }
 
     /// <summary>A modal dialog, shown with ShowModal(owner) as a WinForms dialog.</summary>
@@ -67,7 +64,7 @@ namespace Eto.Forms
 
         public Dialog()
         {
-            var form = ControlObject;
+            var form = Frame;
             form.FormBorderStyle = WF.FormBorderStyle.FixedDialog;
             form.MinimizeBox = form.MaximizeBox = false;
             form.ShowInTaskbar = false;
@@ -81,14 +78,14 @@ namespace Eto.Forms
         public Button DefaultButton
         {
             get => defaultButton;
-            set { defaultButton = value; ControlObject.AcceptButton = (WF.IButtonControl)value?.ControlObject; Plain(value); }
+            set { defaultButton = value; Frame.AcceptButton = (WF.IButtonControl)value?.ControlObject; Plain(value); }
         }
 
         /// <summary>Clicked by the Escape key.</summary>
         public Button AbortButton
         {
             get => abortButton;
-            set { abortButton = value; ControlObject.CancelButton = (WF.IButtonControl)value?.ControlObject; Plain(value); }
+            set { abortButton = value; Frame.CancelButton = (WF.IButtonControl)value?.ControlObject; Plain(value); }
         }
 
         // The button only raises Click; closing is left to its handler.
@@ -99,16 +96,15 @@ namespace Eto.Forms
         /// <summary>Shows the dialog and returns true when it was closed by Close() rather than by its close box.</summary>
         protected bool Run(Window owner)
         {
-            var form = (FormHost)base.ControlObject;
+            var form = Frame;
             // Hand WinForms only an owner that is shown, alive and not this dialog.
             var ownerForm = owner?.ControlObject;
             if (ownerForm == form || ownerForm?.IsDisposed == true || ownerForm?.Visible == false) ownerForm = null;
-            // Centred on the owner after RestorePosition() or when Attached; a Manual position set on ControlObject is kept.
+            // Centred on the owner when Attached; a Manual position set on ControlObject is kept.
             if (form.StartPosition == WF.FormStartPosition.CenterParent || (DisplayMode == DialogDisplayMode.Attached && form.StartPosition != WF.FormStartPosition.Manual))
                 form.StartPosition = ownerForm != null ? WF.FormStartPosition.CenterParent : WF.FormStartPosition.CenterScreen;
             closedByCode = false;
             form.PerformLayout();
-            form.Fit();
             form.ShowDialog(ownerForm);
             return closedByCode;
         }
@@ -116,9 +112,9 @@ namespace Eto.Forms
         /// <summary>Closes the dialog if shown (also from a UITimer tick while modal); does nothing otherwise.</summary>
         public override void Close()
         {
-            if (!ControlObject.Visible) return;
+            if (!Frame.Visible) return;
             closedByCode = true;
-            ControlObject.Close();
+            Frame.Close();
         }
     }
 

@@ -127,13 +127,13 @@ namespace Rhino.UI
       WF.FlowLayoutPanel panel = new WF.FlowLayoutPanel { FlowDirection = WF.FlowDirection.TopDown, AutoSize = true, AutoSizeMode = WF.AutoSizeMode.GrowAndShrink, Dock = WF.DockStyle.Fill };
       foreach (OptionsDialogPage page in pages)
       {
+        object control = page.PageControl;
         page.OnActivate(true);
         WF.FlowLayoutPanel header = new WF.FlowLayoutPanel { AutoSize = true };
         if (page.PageImage != null)
           header.Controls.Add(new WF.PictureBox { Image = page.PageImage, SizeMode = WF.PictureBoxSizeMode.AutoSize });
         header.Controls.Add(new WF.Label { Text = page.EnglishPageTitle, AutoSize = true });
         panel.Controls.Add(header);
-        object control = page.PageControl;
         panel.Controls.Add(control is Eto.Forms.Control ? ((Eto.Forms.Control)control).ControlObject : (WF.Control)control);
       }
       WF.Button ok = new WF.Button { Text = "OK", DialogResult = WF.DialogResult.OK, AutoSize = true };

@@ -20,6 +20,7 @@ namespace DL4Rhino.Tests
   static class Host
   {
     static WF.Form sMainWindow;
+    static PlugIn sPlugIn; // as in Rhino, the plug-in loaded first stays: the native menu calls back into it
     public static string LoadOutput { get; private set; }
     public static string FirstDocumentLog { get; private set; }
     public static string PlugInPath { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DL4Rhino.dll"); } }
@@ -43,7 +44,7 @@ namespace DL4Rhino.Tests
       ui.SetApartmentState(ApartmentState.STA);
       ui.Start();
       shown.WaitOne();
-      LoadOutput = CaptureOutput(() => PlugIn.LoadPlugIn(PlugInPath));
+      LoadOutput = CaptureOutput(() => sPlugIn = PlugIn.LoadPlugIn(PlugInPath));
       Ui(() => Example.Program.CreateDocument());
       FirstDocumentLog = Log();
     }
