@@ -78,7 +78,7 @@ namespace Eto.Forms
         public CheckBox() : base(new WF.CheckBox { AutoSize = true })
         {
             check = (WF.CheckBox)ControlObject;
-            check.CheckStateChanged += (s, e) => CheckedChanged?.Invoke(this, EventArgs.Empty);
+            check.CheckedChanged += (s, e) => CheckedChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public string Text { get => check.Text; set => check.Text = value; }
