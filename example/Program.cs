@@ -38,7 +38,7 @@ namespace Example
     /// <summary>Rhino's main window, shown on this thread, which becomes Rhino's UI thread.</summary>
     public static Eto.Forms.Form CreateMainWindow()
     {
-      Eto.Forms.Form mainWindow = new Eto.Forms.Form { Title = "Rhino 6", Content = new Eto.Forms.Label { Text = "Commands are read from standard input." } };
+      Eto.Forms.Form mainWindow = new Eto.Forms.Form { Title = "Rhino 6", ClientSize = new Eto.Drawing.Size(900, 600), Content = new Eto.Forms.Label { Text = "Commands are read from standard input." } };
       RhinoEtoApp.MainWindow = mainWindow;
       mainWindow.Show();
       return mainWindow;

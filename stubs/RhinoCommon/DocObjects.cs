@@ -379,10 +379,10 @@ namespace Rhino.DocObjects.Tables
       return new InstanceObject { Geometry = geometry, InstanceDefinition = instance.Definition };
     }
 
-    Guid Add(GeometryBase geometry, ObjectAttributes attributes)
+    internal Guid Add(GeometryBase geometry, ObjectAttributes attributes, Guid id = default(Guid))
     {
       RhinoObject obj = Create(geometry);
-      obj.Id = Guid.NewGuid();
+      obj.Id = id == Guid.Empty ? Guid.NewGuid() : id;
       obj.Document = mDoc;
       obj.Attributes = attributes == null ? new ObjectAttributes() : attributes.Duplicate();
       mObjects.Add(obj);

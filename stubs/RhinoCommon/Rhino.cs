@@ -108,10 +108,10 @@ namespace Rhino
     internal DocumentSaveEventArgs(RhinoDoc doc, string fileName) : base(doc) { FileName = fileName; }
   }
 
-  /// <summary>A Rhino document: its tables, its file and the events raised when it changes.</summary>
+  /// <summary>A Rhino document: its tables, its file (File3dm) and the events raised when it changes.</summary>
   public class RhinoDoc
   {
-    const string kFileSignature = "Rhino stand-in 3dm 1";
+    const string kFileSignature = "Rhino stand-in 3dm 2";
     static uint sSerialNumbers = 0;
 
     public static RhinoDoc ActiveDoc { get; private set; }
@@ -210,7 +210,7 @@ namespace Rhino
       {
         if (reader.ReadString() != kFileSignature)
           throw new InvalidDataException(string.Format("\"{0}\" is not a document file", filePath));
-        doc.ModelUnitSystem = (UnitSystem)reader.ReadInt32();
+        File3dm.Read(doc, reader);
         int chunks = reader.ReadInt32();
         for (int i = 0; i < chunks; ++i)
         {
@@ -231,7 +231,7 @@ namespace Rhino
       using (BinaryWriter writer = new BinaryWriter(File.Create(path)))
       {
         writer.Write(kFileSignature);
-        writer.Write((int)ModelUnitSystem);
+        File3dm.Write(this, writer);
         List<KeyValuePair<string, byte[]>> chunks = PlugIn.WriteDocumentChunks(this, options);
         writer.Write(chunks.Count);
         foreach (KeyValuePair<string, byte[]> chunk in chunks)

@@ -142,7 +142,7 @@ namespace Rhino.UI
       buttons.Controls.Add(cancel);
       buttons.Controls.Add(ok);
       panel.Controls.Add(buttons);
-      using (WF.Form form = new WF.Form { Text = title, AutoSize = true, AutoSizeMode = WF.AutoSizeMode.GrowAndShrink, AcceptButton = ok, CancelButton = cancel, StartPosition = WF.FormStartPosition.CenterParent })
+      using (WF.Form form = new WF.Form { Text = title, AutoSize = true, AutoSizeMode = WF.AutoSizeMode.GrowAndShrink, AcceptButton = ok, CancelButton = cancel, StartPosition = WF.FormStartPosition.CenterScreen })
       {
         form.Controls.Add(panel);
         bool accepted = form.ShowDialog(RhinoEtoApp.MainWindow == null ? null : RhinoEtoApp.MainWindow.ControlObject) == WF.DialogResult.OK;
