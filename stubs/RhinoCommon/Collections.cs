@@ -11,7 +11,7 @@ namespace Rhino.Collections
   /// <summary>Typed values by key, with a version and a name.</summary>
   public class ArchivableDictionary
   {
-    internal readonly Dictionary<string, object> mValues = new Dictionary<string, object>();
+    readonly Dictionary<string, object> mValues = new Dictionary<string, object>();
     public int Version { get; private set; }
     public string Name { get; private set; }
 
@@ -40,7 +40,7 @@ namespace Rhino.Collections
       return value;
     }
 
-    T Get<T>(string key, T defaultValue) { return TryGet(key, out T value) ? value : defaultValue; }
+    internal T Get<T>(string key, T defaultValue) { return TryGet(key, out T value) ? value : defaultValue; }
 
     public bool GetBool(string key) { return Get<bool>(key); }
     public bool GetBool(string key, bool defaultValue) { return Get(key, defaultValue); }
@@ -103,7 +103,7 @@ namespace Rhino
     public void SetString(string key, string value) { mValues.Set(key, value); }
     public void SetEnumValue<T>(string key, T value) where T : struct { mValues.SetEnumValue(key, value); }
     public bool GetBool(string key, bool defaultValue) { return mValues.GetBool(key, defaultValue); }
-    public double GetDouble(string key, double defaultValue) { return mValues.mValues.ContainsKey(key) ? mValues.GetDouble(key) : defaultValue; }
+    public double GetDouble(string key, double defaultValue) { return mValues.Get(key, defaultValue); }
     public string GetString(string key, string defaultValue) { return mValues.GetString(key, defaultValue); }
     public bool TryGetEnumValue<T>(string key, out T value) where T : struct { return mValues.TryGetEnumValue(key, out value); }
   }

@@ -29,11 +29,7 @@ namespace Rhino.DocObjects
     public int GroupCount { get { return mGroups.Count; } }
     public void AddToGroup(int groupIndex) { mGroups.Add(groupIndex); }
     public int[] GetGroupList() { return mGroups.ToArray(); }
-    public ObjectAttributes Duplicate()
-    {
-      ObjectAttributes copy = (ObjectAttributes)MemberwiseClone();
-      return copy;
-    }
+    public ObjectAttributes Duplicate() { return (ObjectAttributes)MemberwiseClone(); }
   }
 
   public class TextureMapping

@@ -537,9 +537,7 @@ namespace Rhino.Geometry.Collections
       {
         MeshFace face = mMesh.Faces[f];
         Point3d a = mMesh.Vertices[face.A], b = mMesh.Vertices[face.B], c = mMesh.Vertices[face.C], d = mMesh.Vertices[face.D];
-        Vector3d n = Vector3d.CrossProduct(c - a, face.IsQuad ? d - b : c - b);
-        if (!face.IsQuad)
-          n = Vector3d.CrossProduct(b - a, c - a);
+        Vector3d n = face.IsQuad ? Vector3d.CrossProduct(c - a, d - b) : Vector3d.CrossProduct(b - a, c - a);
         n.Unitize();
         mNormals.Add(new Vector3f((float)n.X, (float)n.Y, (float)n.Z));
       }
