@@ -1,6 +1,6 @@
 // Does Rhino's part to start the Twinmotion Direct Link plug-in (through the RhinoCommon stand-in): creates the main
 // window, loads DL4Rhino from beside this program, opens a small document, then runs each line typed on standard
-// input as a command, until the end of input.
+// input as a command, until the end of input, then closes the document and quits.
 using System;
 using System.IO;
 using System.Linq;
@@ -33,6 +33,7 @@ namespace Example
       }) { IsBackground = true }.Start();
 
       System.Windows.Forms.Application.Run(mainWindow.ControlObject);
+      RhinoDoc.ActiveDoc?.Dispose(); // as Rhino when it quits: it closes its document
     }
 
     /// <summary>Rhino's main window, shown on this thread, which becomes Rhino's UI thread.</summary>

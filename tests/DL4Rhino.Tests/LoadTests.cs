@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DL4Rhino;
@@ -65,6 +68,26 @@ namespace DL4Rhino.Tests
       Host.NewDocument();
       Host.NewDocument();
       Assert.Equal(before, Regex.Matches(Host.Log(), attempt).Count);
+    }
+
+    [Fact]
+    public void TheExampleClosesItsDocumentWhenInputEndsAndExitsCleanly()
+    {
+      string dataHome = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+      ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Example.exe"))
+      { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+      start.EnvironmentVariables["XDG_DATA_HOME"] = dataHome; // its own plug-in data folder, apart from this run's log
+      using (Process example = Process.Start(start))
+      {
+        example.StandardInput.WriteLine("DL4RhinoSendCamera");
+        example.StandardInput.Close();
+        example.StandardOutput.ReadToEnd();
+        Assert.True(example.WaitForExit(60000));
+        Assert.Equal(0, example.ExitCode);
+      }
+      string log = File.ReadAllText(Directory.GetFiles(dataHome, "DL4Rhino.log", SearchOption.AllDirectories).Single());
+      Assert.Contains("DL4Rhino.DLDocEventsHandler.OnCloseDocument", log);
+      Directory.Delete(dataHome, true);
     }
   }
 }
