@@ -53,7 +53,7 @@ namespace DL4Rhino
     public void AddGeometry(DLMTGeometry inOther)
     {
       foreach (DLMTMesh mtMesh in inOther.mMeshes) {
-        AddMTMesh(mtMesh);
+        AddMTMesh(mtMesh.CloneTransform(Rhino.Geometry.Transform.Identity));
       }
     }
     public void AddGeometry(DLMTGeometry inOther, Rhino.Geometry.Transform inTransform)

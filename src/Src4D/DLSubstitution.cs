@@ -66,6 +66,7 @@ namespace DL4Rhino
         }
         catch(Exception) {
           RhinoApp.WriteLine("Error when reading material substitution file \"{0}\"", p);
+          DLSubstitution.sSubstititions = null;
           throw;
         }
 
@@ -105,6 +106,7 @@ namespace DL4Rhino
         catch(Exception) {
           RhinoApp.WriteLine("Error at line {0} when reading material substitution file", line);
           DBTools.DebugF("Error at line {0} when reading material substitution file", line);
+          DLSubstitution.sSubstititions = null;
           throw;
         }
         DBTools.TraceF("{0} materials substitution readed, {1} substitutions created", line, DLSubstitution.sSubstititions.Count);
@@ -135,6 +137,7 @@ namespace DL4Rhino
         catch(Exception) {
           RhinoApp.WriteLine("Error at line {0} when reading material translation file", line);
           DBTools.DebugF("Error at line {0} when reading material translation file", line);
+          DLSubstitution.sSubstititions = null;
           throw;
         }
         DBTools.TraceF("{0} materials translations readed", DLSubstitution.sTranslations.Count);

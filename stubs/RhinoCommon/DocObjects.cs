@@ -227,7 +227,7 @@ namespace Rhino.DocObjects
 
     public RenderPrimitiveList GetRenderPrimitiveList(ViewportInfo viewport, DisplayPipelineAttributes attrs)
     {
-      return CustomRenderPrimitives;
+      return CustomRenderPrimitives?.Duplicate(); // as Rhino: a list of the caller's own
     }
 
     public override string ToString() { return string.Format("{0} \"{1}\" {{{2}}}", ObjectType, Name, Id); }

@@ -55,7 +55,7 @@ namespace Rhino.Render
   }
 
   /// <summary>The primitives (meshes and simple shapes, each with its material) that render an object.</summary>
-  public class RenderPrimitiveList
+  public class RenderPrimitiveList : IDisposable
   {
     readonly List<Tuple<RenderPrimitiveType, object, RenderMaterial>> mItems = new List<Tuple<RenderPrimitiveType, object, RenderMaterial>>();
 
@@ -66,6 +66,8 @@ namespace Rhino.Render
     public RenderPrimitiveType PrimitiveType(int index) { return mItems[index].Item1; }
     public Mesh Mesh(int index) { return mItems[index].Item2 as Mesh; }
     public RenderMaterial Material(int index) { return mItems[index].Item3; }
+    internal RenderPrimitiveList Duplicate() { RenderPrimitiveList list = new RenderPrimitiveList(); list.mItems.AddRange(mItems); return list; }
+    public void Dispose() { mItems.Clear(); }
 
     bool TryGet<T>(int index, RenderPrimitiveType type, out T value)
     {

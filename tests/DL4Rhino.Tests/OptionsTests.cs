@@ -32,6 +32,9 @@ namespace DL4Rhino.Tests
     public void OkInTheDialogSetsTheDocumentsOptions()
     {
       DLDocSync sync = DLDocSync.GetDocSync(Host.NewDocument());
+      sync.mOptions.mTexturePath = "Textures";
+      sync.mOptions.mAutoSyncCamera = true;
+      sync.mOptions.mBackFace = DLOptions.EBackFace.kBackFaceOff;
       bool disabledWhenUnchecked = false, unit = false;
       Result result = Host.Run("DL4RhinoSettings", OptionDialog(form =>
       {
@@ -50,14 +53,32 @@ namespace DL4Rhino.Tests
       Assert.Equal(DLOptions.EMerge.kMergeByLayer, sync.mOptions.mMerge);
       Assert.True(sync.mOptions.mUseTwinmotionMaterials);
       Assert.Equal(0.12, sync.mOptions.mSmallerSize, 6);
+      Assert.Equal("Textures", sync.mOptions.mTexturePath);
+      Assert.True(sync.mOptions.mAutoSyncCamera);
+      Assert.Equal(DLOptions.EBackFace.kBackFaceOff, sync.mOptions.mBackFace);
     }
 
     [Fact]
-    public void ASizeThatIsNotANumberOrCancelLeavesTheOptions()
+    public void ASizeThatIsNotANumberKeepsTheDialogOpenAndCancelLeavesTheOptions()
     {
       DLDocSync sync = DLDocSync.GetDocSync(Host.NewDocument());
       DLOptions before = sync.mOptions;
-      Host.Run("DL4RhinoSettings", OptionDialog(form => { Merge(form).SelectedKey = "kMergeByLayer"; Size(form).Text = "abc"; }, "DLRhinoOk"));
+      int shown = 0;
+      Host.Run("DL4RhinoSettings", form =>
+      {
+        if (form.Text != Host.String("DLRhinoOptionDialogTitle"))
+          return false;
+        if (shown++ > 0)
+        {
+          Host.Find<WF.Button>(form, b => b.Text == Host.String("DLRhinoCancel")).PerformClick();
+          return true;
+        }
+        Merge(form).SelectedKey = "kMergeByLayer";
+        Size(form).Text = "abc";
+        Host.Find<WF.Button>(form, b => b.Text == Host.String("DLRhinoOk")).PerformClick();
+        return false;
+      });
+      Assert.Equal(2, shown);
       Assert.Same(before, sync.mOptions);
       Host.Run("DL4RhinoSettings", OptionDialog(form => Merge(form).SelectedKey = "kMergeByLayer", "DLRhinoCancel"));
       Assert.Same(before, sync.mOptions);

@@ -4,6 +4,7 @@ using System.Linq;
 using DL4Rhino;
 using Rhino;
 using Rhino.Commands;
+using Rhino.DocObjects;
 using Rhino.Geometry;
 using Xunit;
 using WF = System.Windows.Forms;
@@ -53,6 +54,41 @@ namespace DL4Rhino.Tests
     }
 
     [Fact]
+    public void ABlockPlacedAsIsInAnotherBlockKeepsItsOwnGeometry()
+    {
+      RhinoDoc doc = Host.NewDocument();
+      Host.Ui(() =>
+      {
+        ObjectAttributes concrete = new ObjectAttributes { LayerIndex = 0, MaterialIndex = 1 };
+        int seat = doc.InstanceDefinitions.Add("Seat", "", new Point3d(0, 0, 0), new GeometryBase[] { Mesh.CreateFromBox(new BoundingBox(new Point3d(0, 0, 0), new Point3d(450, 450, 450)), 1, 1, 1) }, new[] { concrete });
+        int bench = doc.InstanceDefinitions.Add("Bench", "", new Point3d(0, 0, 0), new GeometryBase[] { new InstanceReferenceGeometry(doc.InstanceDefinitions[seat], Transform.Identity),
+          Mesh.CreateFromBox(new BoundingBox(new Point3d(1000, 0, 0), new Point3d(1450, 450, 450)), 1, 1, 1) }, new[] { concrete, concrete });
+        doc.Objects.AddInstanceObject(bench, Transform.Translation(0, 5000, 0), new ObjectAttributes { Name = "Bench", LayerIndex = 0 });
+        doc.Objects.AddInstanceObject(seat, Transform.Translation(0, 8000, 0), new ObjectAttributes { Name = "Seat", LayerIndex = 0 });
+      });
+      string[] scene = Synchronize(doc);
+      Assert.Equal("16", Host.Field(Host.Line(scene, "object", "Bench"), "vertices"));
+      Assert.Equal("8", Host.Field(Host.Line(scene, "object", "Seat"), "vertices"));
+    }
+
+    [Fact]
+    public void SublayersOfTheSameNameUnderOtherLayersAreOtherNodes()
+    {
+      RhinoDoc doc = Host.NewDocument();
+      Host.Ui(() =>
+      {
+        int site = doc.Layers.Add(new Layer { Name = "Site" });
+        int walls = doc.Layers.Add(new Layer { Name = "Walls", ParentLayerId = doc.Layers[site].Id });
+        doc.Objects.AddMesh(Mesh.CreateFromBox(new BoundingBox(new Point3d(0, 0, 0), new Point3d(300, 300, 300)), 1, 1, 1), new ObjectAttributes { Name = "Fence", LayerIndex = walls });
+      });
+      string[] scene = Synchronize(doc);
+      string site = Host.Field(Host.Line(scene, "node", "Site"), "id");
+      string[] walls = scene.Where(l => l.StartsWith("node\t") && l.Contains("\tname=Walls\t")).ToArray();
+      Assert.Equal(2, walls.Select(l => Host.Field(l, "id")).Distinct().Count());
+      Assert.Equal(Host.Field(walls.Single(l => Host.Field(l, "parent") == site), "id"), Host.Field(Host.Line(scene, "object", "Fence"), "layer"));
+    }
+
+    [Fact]
     public void ASecondSynchronizeResendsOnlyWhatChangedAndDropsWhatWasDeleted()
     {
       RhinoDoc doc = Host.NewDocument();
@@ -89,6 +125,11 @@ namespace DL4Rhino.Tests
       string[] scene = Synchronize(doc);
       Assert.Equal("0b9d8c7a-6e5f-4a3b-8c2d-1e0f9a8b7c6d:1:808080", Host.Field(Host.Line(scene, "material", "Béton"), "substitution"));
       Assert.Null(Host.Field(Host.Line(scene, "material", "Wood"), "substitution"));
+
+      string csv = System.IO.Path.GetTempFileName();
+      System.IO.File.WriteAllLines(csv, new[] { "Grass,Herbe,", "Water,\"\"" });
+      Assert.Equal(new[] { new[] { "Grass", "Herbe", "" }, new[] { "Water", "" } }, DLTools.ReadCSVFileMSStyle(csv));
+      System.IO.File.Delete(csv);
     }
 
     [Fact]

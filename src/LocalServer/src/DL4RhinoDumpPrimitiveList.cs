@@ -36,7 +36,7 @@ namespace DL4Rhino
 				lSettings.SelectedObjectsFilter = true;
 				lSettings.ObjectTypeFilter = Rhino.DocObjects.ObjectType.None;
 
-				foreach (Rhino.DocObjects.RhinoObject lRhinoObject in RhinoDoc.ActiveDoc.Objects.GetObjectList(lSettings))
+				foreach (Rhino.DocObjects.RhinoObject lRhinoObject in doc.Objects.GetObjectList(lSettings))
 				{
 					DBTools.TraceF("----- {0} -----", lRhinoObject.ToString());
 					Rhino.Render.RenderPrimitiveList lPrimitives = lRhinoObject.GetRenderPrimitiveList(lViewportInfo, lAttrs);
@@ -102,6 +102,7 @@ namespace DL4Rhino
 							}
 
 						}
+						lPrimitives.Dispose();
 					}
 				}
 

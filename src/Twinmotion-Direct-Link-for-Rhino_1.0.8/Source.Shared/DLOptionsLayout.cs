@@ -236,6 +236,7 @@ namespace DL4Rhino
         public bool TryGetOptions(out DLOptions options)
         {
             options = new DLOptions();
+            options.InitWithDictionary(mDocSync.mOptions.AsArchivableDictionary());
             if (!Enum.TryParse(mDropDownMerge.SelectedKey, out options.mMerge))
                 return false;
             options.mUseTwinmotionMaterials = mCheckTMMaterials.Checked.Value;
@@ -286,8 +287,8 @@ namespace DL4Rhino
                 if (mOptionLayout.TryGetOptions(out DLOptions options))
                 {
                     mOptionLayout.mDocSync.mOptions = options;
+                    Close(DialogResult.Ok);
                 }
-                Close(DialogResult.Ok);
             };
 
             AbortButton = new Button { Text = DLStrings.DLRhinoCancel };
@@ -317,8 +318,8 @@ namespace DL4Rhino
             if (mOptionLayout.TryGetOptions(out DLOptions options))
             {
                 mOptionLayout.mDocSync.mOptions = options;
+                Close(DialogResult.Ok);
             }
-            Close(DialogResult.Ok);
         }
 
         void OnCancel(object sender, EventArgs e)
@@ -357,7 +358,7 @@ namespace DL4Rhino
             get
             {
                 string path = Path.Combine(DL4RhinoPlugin.sResourcePath, "TmLogo.png");
-                return System.Drawing.Image.FromFile(path);
+                return mPageImage ?? (mPageImage = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(path))));
             }
         }
 
@@ -373,6 +374,7 @@ namespace DL4Rhino
 
         DLOptionsPageControl m_page_control;
         DLDocSync mDocSync;
+        System.Drawing.Image mPageImage;
     }
 
     class DLOptionsPageControl : Panel

@@ -294,7 +294,7 @@ namespace DL4Rhino
           {
             mProgressBar.Value = mValue;
             string lPercentage = "";
-            if (mMaxValue > 0)
+            if (mMaxValue > 1)
             {
               lPercentage = string.Format (" {0:0%}", (float)mValue / (float)(mMaxValue - 1));
             }
@@ -350,7 +350,7 @@ namespace DL4Rhino
                 {
                   mSubProgressBar.Value = mSubValue;
                 }
-                string lPercentage = string.Format (" {0:0%}", (float)mSubValue / (float)(mSubMaxValue - 1));
+                string lPercentage = mSubMaxValue > 1 ? string.Format (" {0:0%}", (float)mSubValue / (float)(mSubMaxValue - 1)) : "";
                 if (mSubPercentLabel.Text != lPercentage)
                 {
                   mSubPercentLabel.Text = lPercentage;

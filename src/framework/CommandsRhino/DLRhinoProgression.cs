@@ -86,9 +86,9 @@ namespace DL4Rhino
       {
         Rhino.UI.StatusBar.HideProgressMeter (mDocSerialNumber);
         mProgressMeter = 0;
-        RhinoApp.EscapeKeyPressed -= EscapeKeyPressed;
         mEscapeKeyPressed = false;
       }
+      RhinoApp.EscapeKeyPressed -= EscapeKeyPressed;
     }
 
     private void

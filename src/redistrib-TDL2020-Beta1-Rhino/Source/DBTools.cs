@@ -11,9 +11,11 @@ namespace DL4Rhino
         // Helpers for GUIDs handling
         public static Guid GuidFromStringMD5(string inString)
         {
-            var md5 = System.Security.Cryptography.MD5.Create();
-            byte[] stringBytes = System.Text.Encoding.UTF8.GetBytes(inString);
-            return new Guid(md5.ComputeHash(stringBytes));
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                byte[] stringBytes = System.Text.Encoding.UTF8.GetBytes(inString);
+                return new Guid(md5.ComputeHash(stringBytes));
+            }
         }
 
         public static bool TryLookAt(out Rhino.Geometry.Transform t, Rhino.Geometry.Point3d eye, 
@@ -161,7 +163,7 @@ namespace DL4Rhino
                         else { temp += line[i]; }
                     }
                 }
-                if (!String.IsNullOrEmpty(temp))
+                if (0 < line.Length)
                 {
                     fields.Add(temp);
                     temp = "";

@@ -22,7 +22,7 @@ namespace DL4Rhino
         {
             mParent = inParent;
             mName = inName;
-            mGuid = DLTools.GuidFromStringMD5("Hierarchy " + inName);
+            mGuid = DLTools.GuidFromStringMD5("Hierarchy " + GetFullName());
 
             Guid lParentGuid = Guid.Empty;
             IntPtr lParent = IntPtr.Zero;
