@@ -13,12 +13,12 @@ namespace DL4Rhino
     {
       if (sLogWriter != null)
       {
-        sLogWriter.WriteLine("DL4Rhino close at: {0}", (object) DateTime.Now);
+        sLogWriter.WriteLine("DL4Rhino close at: {0}", DateTime.Now);
         sLogWriter.Close();
-        sLogWriter = (StreamWriter) null;
+        sLogWriter = null;
       }
       sLogWriter = inLogWriter;
-      DBTools.Write2Log("DL4Rhino start at: " + DateTime.Now.ToString());
+      Write2Log("DL4Rhino start at: " + DateTime.Now.ToString());
     }
 
     private static void Write2Log(string inLine)
@@ -34,9 +34,9 @@ namespace DL4Rhino
       if (inReference != null)
         return;
       StackFrame frame = new StackTrace().GetFrame(1);
-      string inMsg = "reference is null in " + ((object) frame.GetMethod()).ToString() + " [" + frame.GetILOffset().ToString() + "]";
-      DBTools.TraceF("--> DL4RhinoInfo throw exception {0}", (object) inMsg);
-      throw new NullReferenceException(inMsg);
+      string msg = "reference is null in " + frame.GetMethod().ToString() + " [" + frame.GetILOffset().ToString() + "]";
+      TraceF("--> DL4RhinoInfo throw exception {0}", msg);
+      throw new NullReferenceException(msg);
     }
 
     public static void ThrowIfNull(object inReference, string inMsg)
@@ -44,9 +44,9 @@ namespace DL4Rhino
       if (inReference != null)
         return;
       StackFrame frame = new StackTrace().GetFrame(1);
-      string inMsg1 = inMsg + " - " + ((object) frame.GetMethod()).ToString() + " [" + frame.GetILOffset().ToString() + "]";
-      DBTools.TraceF("--> DL4RhinoInfo throw exception {0}", (object) inMsg1);
-      throw new NullReferenceException(inMsg1);
+      string msg = inMsg + " - " + frame.GetMethod().ToString() + " [" + frame.GetILOffset().ToString() + "]";
+      TraceF("--> DL4RhinoInfo throw exception {0}", msg);
+      throw new NullReferenceException(msg);
     }
 
     public static void Assert(bool inAssertionResult)
@@ -54,9 +54,9 @@ namespace DL4Rhino
       if (inAssertionResult)
         return;
       StackFrame frame = new StackTrace().GetFrame(1);
-      string inMsg = "Assertion is false in " + ((object) frame.GetMethod()).ToString() + " [" + frame.GetILOffset().ToString() + "]";
-      DBTools.TraceF("--> DL4RhinoInfo throw exception {0}", (object) inMsg);
-      throw new InvalidOperationException(inMsg);
+      string msg = "Assertion is false in " + frame.GetMethod().ToString() + " [" + frame.GetILOffset().ToString() + "]";
+      TraceF("--> DL4RhinoInfo throw exception {0}", msg);
+      throw new InvalidOperationException(msg);
     }
 
     public static void Assert(bool inAssertionResult, string inMsg)
@@ -64,25 +64,25 @@ namespace DL4Rhino
       if (inAssertionResult)
         return;
       StackFrame frame = new StackTrace().GetFrame(1);
-      string inMsg1 = inMsg + " - " + ((object) frame.GetMethod()).ToString() + " [" + frame.GetILOffset().ToString() + "]";
-      DBTools.TraceF("--> DL4RhinoInfo throw exception {0}", (object) inMsg1);
-      throw new InvalidOperationException(inMsg1);
+      string msg = inMsg + " - " + frame.GetMethod().ToString() + " [" + frame.GetILOffset().ToString() + "]";
+      TraceF("--> DL4RhinoInfo throw exception {0}", msg);
+      throw new InvalidOperationException(msg);
     }
 
     public static void DebugF(string format, params object[] args)
     {
-      DBTools.Write2Log(string.Format(format, args));
+      Write2Log(string.Format(format, args));
     }
 
     public static void TraceF(string format, params object[] args)
     {
-      DBTools.Write2Log(string.Format(format, args));
+      Write2Log(string.Format(format, args));
     }
 
     [Conditional("DBTOOLS_VERBOSE")]
     public static void VerboseF(string format, params object[] args)
     {
-      DBTools.Write2Log(string.Format(format, args));
+      Write2Log(string.Format(format, args));
     }
   }
 }

@@ -4,7 +4,7 @@ namespace DL4Rhino
 {
   public class DLProgressCallback
   {
-    public DLProgressCallback.Callback mCallbackInstance { get; private set; }
+    public Callback mCallbackInstance { get; private set; }
 
     public DLProgressCallback()
     {
@@ -15,7 +15,7 @@ namespace DL4Rhino
 
     private int Handler(string text)
     {
-      DBTools.TraceF("{0}", (object) text);
+      DBTools.TraceF("{0}", text);
       return 0;
     }
   }

@@ -17,7 +17,7 @@ namespace DL4Rhino
       kWCSBox
     }
 
-    public MTMaterial.EMappingMode mTextureProjectionMode = EMappingMode.kUV;
+    public EMappingMode mTextureProjectionMode = EMappingMode.kUV;
     private static double kTolerance = 1000000.0;
     private ulong mTimeStamp;
 
@@ -40,19 +40,19 @@ namespace DL4Rhino
             case Rhino.Render.TextureProjectionMode.View:
             case Rhino.Render.TextureProjectionMode.Emap:
             case Rhino.Render.TextureProjectionMode.Screen:
-              mTextureProjectionMode = MTMaterial.EMappingMode.kUnknow;
+              mTextureProjectionMode = EMappingMode.kUnknow;
               break;
             case Rhino.Render.TextureProjectionMode.MappingChannel:
-              mTextureProjectionMode = MTMaterial.EMappingMode.kUV;
+              mTextureProjectionMode = EMappingMode.kUV;
               break;
             case Rhino.Render.TextureProjectionMode.Wcs:
-              mTextureProjectionMode = MTMaterial.EMappingMode.kWCS;
+              mTextureProjectionMode = EMappingMode.kWCS;
               break;
             case Rhino.Render.TextureProjectionMode.WcsBox:
-              mTextureProjectionMode = MTMaterial.EMappingMode.kWCSBox;
+              mTextureProjectionMode = EMappingMode.kWCSBox;
               break;
           }
-          DBTools.TraceF("MTMaterial - \"{0}\" mode={1}", (object) ((RenderContent) textureFromUsage).Name, (object) mTextureProjectionMode);
+          DBTools.TraceF("MTMaterial - \"{0}\" mode={1}", textureFromUsage.Name, mTextureProjectionMode);
         }
       }
       mTimeStamp = DLTools.GetCurrentTimeStamp();
@@ -62,10 +62,7 @@ namespace DL4Rhino
     {
       if (t1 == null)
         return t2 == null;
-      if (t2 != null && t1.FileName == t2.FileName && (t1.WrapU == t2.WrapU && t1.WrapV == t2.WrapV) && (t1.WrapW == t2.WrapW && t1.UvwTransform == t2.UvwTransform))
-        return true;
-      else
-        return false;
+      return t2 != null && t1.FileName == t2.FileName && t1.WrapU == t2.WrapU && t1.WrapV == t2.WrapV && t1.WrapW == t2.WrapW && t1.UvwTransform == t2.UvwTransform;
     }
 
     public override bool Equals(object inOther)
@@ -75,18 +72,18 @@ namespace DL4Rhino
         return mtMaterial.mMaterial == null;
       if (mtMaterial.mMaterial == null)
         return false;
-      bool flag1 = mMaterial.DiffuseColor == mtMaterial.mMaterial.DiffuseColor && mMaterial.AmbientColor == mtMaterial.mMaterial.AmbientColor && (mMaterial.SpecularColor == mtMaterial.mMaterial.SpecularColor && (double) Math.Abs(Math.Floor(mMaterial.Reflectivity * MTMaterial.kTolerance + 0.5) - Math.Floor(mtMaterial.mMaterial.Reflectivity * MTMaterial.kTolerance + 0.5)) < (double) float.Epsilon && ((double) Math.Abs(Math.Floor(mMaterial.IndexOfRefraction * MTMaterial.kTolerance + 0.5) - Math.Floor(mtMaterial.mMaterial.IndexOfRefraction * MTMaterial.kTolerance + 0.5)) < (double) float.Epsilon && (double) Math.Abs(Math.Floor(mMaterial.Transparency * MTMaterial.kTolerance + 0.5) - Math.Floor(mtMaterial.mMaterial.Transparency * MTMaterial.kTolerance + 0.5)) < (double) float.Epsilon)) && mMaterial.Name == mtMaterial.mMaterial.Name;
-      if (flag1)
+      bool equal = mMaterial.DiffuseColor == mtMaterial.mMaterial.DiffuseColor && mMaterial.AmbientColor == mtMaterial.mMaterial.AmbientColor && mMaterial.SpecularColor == mtMaterial.mMaterial.SpecularColor && Math.Abs(Math.Floor(mMaterial.Reflectivity * kTolerance + 0.5) - Math.Floor(mtMaterial.mMaterial.Reflectivity * kTolerance + 0.5)) < float.Epsilon && Math.Abs(Math.Floor(mMaterial.IndexOfRefraction * kTolerance + 0.5) - Math.Floor(mtMaterial.mMaterial.IndexOfRefraction * kTolerance + 0.5)) < float.Epsilon && Math.Abs(Math.Floor(mMaterial.Transparency * kTolerance + 0.5) - Math.Floor(mtMaterial.mMaterial.Transparency * kTolerance + 0.5)) < float.Epsilon && mMaterial.Name == mtMaterial.mMaterial.Name;
+      if (equal)
       {
-        flag1 = MTMaterial.CompareTextures(mMaterial.GetBitmapTexture(), mtMaterial.mMaterial.GetBitmapTexture());
-        if (flag1)
+        equal = CompareTextures(mMaterial.GetBitmapTexture(), mtMaterial.mMaterial.GetBitmapTexture());
+        if (equal)
         {
-          flag1 = MTMaterial.CompareTextures(mMaterial.GetBumpTexture(), mtMaterial.mMaterial.GetBumpTexture());
-          if (flag1)
-            flag1 = MTMaterial.CompareTextures(mMaterial.GetTransparencyTexture(), mtMaterial.mMaterial.GetTransparencyTexture());
+          equal = CompareTextures(mMaterial.GetBumpTexture(), mtMaterial.mMaterial.GetBumpTexture());
+          if (equal)
+            equal = CompareTextures(mMaterial.GetTransparencyTexture(), mtMaterial.mMaterial.GetTransparencyTexture());
         }
       }
-      return flag1;
+      return equal;
     }
 
     private static int GetTextureHashCode(Rhino.DocObjects.Texture t)
@@ -96,13 +93,7 @@ namespace DL4Rhino
       {
         if (t.FileName != null)
           num += t.FileName.GetHashCode();
-        int wrapU = (int) t.WrapU;
-        int hashCode1 = wrapU.GetHashCode();
-        wrapU = (int) t.WrapV;
-        int hashCode2 = wrapU.GetHashCode();
-        wrapU = (int) t.WrapW;
-        int hashCode3 = wrapU.GetHashCode();
-        num = num + hashCode1 + hashCode2 + hashCode3;
+        num += t.WrapU.GetHashCode() + t.WrapV.GetHashCode() + t.WrapW.GetHashCode();
         num += t.UvwTransform.GetHashCode();
       }
       return num;
@@ -113,13 +104,10 @@ namespace DL4Rhino
       int num = 0;
       if (mMaterial != null)
       {
-        num = num + mMaterial.DiffuseColor.GetHashCode() + mMaterial.AmbientColor.GetHashCode() + mMaterial.SpecularColor.GetHashCode() + Math.Floor(mMaterial.Reflectivity * MTMaterial.kTolerance + 0.5).GetHashCode() + Math.Floor(mMaterial.IndexOfRefraction * MTMaterial.kTolerance + 0.5).GetHashCode() + Math.Floor(mMaterial.Transparency * MTMaterial.kTolerance + 0.5).GetHashCode();
+        num = num + mMaterial.DiffuseColor.GetHashCode() + mMaterial.AmbientColor.GetHashCode() + mMaterial.SpecularColor.GetHashCode() + Math.Floor(mMaterial.Reflectivity * kTolerance + 0.5).GetHashCode() + Math.Floor(mMaterial.IndexOfRefraction * kTolerance + 0.5).GetHashCode() + Math.Floor(mMaterial.Transparency * kTolerance + 0.5).GetHashCode();
         if (mMaterial.Name != null)
           num += mMaterial.Name.GetHashCode();
-        int textureHashCode1 = MTMaterial.GetTextureHashCode(mMaterial.GetBitmapTexture());
-        int textureHashCode2 = MTMaterial.GetTextureHashCode(mMaterial.GetBumpTexture());
-        int textureHashCode3 = MTMaterial.GetTextureHashCode(mMaterial.GetTransparencyTexture());
-        num = num + textureHashCode1 + textureHashCode2 + textureHashCode3;
+        num += GetTextureHashCode(mMaterial.GetBitmapTexture()) + GetTextureHashCode(mMaterial.GetBumpTexture()) + GetTextureHashCode(mMaterial.GetTransparencyTexture());
       }
       return num;
     }
@@ -131,11 +119,7 @@ namespace DL4Rhino
       {
         if (t.FileName != null)
           str += t.FileName;
-        string textureString1 = t.TextureType.ToString();
-        string textureString2 = t.WrapU.ToString();
-        string textureString3 = t.WrapV.ToString();
-        string textureString4 = t.WrapW.ToString();
-        str = str + textureString1 + textureString2 + textureString3 + textureString4;
+        str += t.TextureType.ToString() + t.WrapU.ToString() + t.WrapV.ToString() + t.WrapW.ToString();
         str += t.UvwTransform.ToString();
       }
       return str;
@@ -143,10 +127,10 @@ namespace DL4Rhino
 
     public Guid GuidFromHashCode()
     {
-      string inObject = mMaterial.DiffuseColor.ToArgb().ToString() + mMaterial.AmbientColor.ToArgb().ToString() + mMaterial.SpecularColor.ToArgb().ToString() + Math.Floor(mMaterial.Reflectivity * MTMaterial.kTolerance + 0.5).ToString() + Math.Floor(mMaterial.IndexOfRefraction * MTMaterial.kTolerance + 0.5).ToString() + Math.Floor(mMaterial.Transparency * MTMaterial.kTolerance + 0.5).ToString();
+      string str = mMaterial.DiffuseColor.ToArgb().ToString() + mMaterial.AmbientColor.ToArgb().ToString() + mMaterial.SpecularColor.ToArgb().ToString() + Math.Floor(mMaterial.Reflectivity * kTolerance + 0.5).ToString() + Math.Floor(mMaterial.IndexOfRefraction * kTolerance + 0.5).ToString() + Math.Floor(mMaterial.Transparency * kTolerance + 0.5).ToString();
       if (mMaterial.Name != null)
-        inObject += mMaterial.Name;
-      string str = inObject + MTMaterial.StringForTexture(mMaterial.GetBitmapTexture()) + MTMaterial.StringForTexture(mMaterial.GetBumpTexture()) + MTMaterial.StringForTexture(mMaterial.GetTransparencyTexture());
+        str += mMaterial.Name;
+      str += StringForTexture(mMaterial.GetBitmapTexture()) + StringForTexture(mMaterial.GetBumpTexture()) + StringForTexture(mMaterial.GetTransparencyTexture());
       return DLTools.GuidFromStringMD5(str);
     }
 
@@ -169,7 +153,7 @@ namespace DL4Rhino
       if (name == null)
         name = "Material #" + inMTMatId.ToString();
       Guid guid = GuidFromHashCode();
-      HandleRef mtMaterial = new HandleRef((object) this, DLNativeBridge.DLRhinoNative_Material_New(inDoc.mSynchronizer, name, inMTMatId, guid.ToString(), mTimeStamp));
+      HandleRef mtMaterial = new HandleRef(this, DLNativeBridge.DLRhinoNative_Material_New(inDoc.mSynchronizer, name, inMTMatId, guid.ToString(), mTimeStamp));
       if (mtMaterial.Handle == IntPtr.Zero)
         throw new ArgumentException("DL4Rhino.MTMaterial.CreateMTMaterial - MT material is null");
       
@@ -197,26 +181,26 @@ namespace DL4Rhino
 
     public void Verbose(int inMTMatId)
     {
-      DBTools.TraceF("Associate material \"{0}\" {1} {{{2}}}, {3}", (object) mMaterial.Name, (object) mMaterial.MaterialIndex, (object) mMaterial.Id, (object) inMTMatId);
-      DBTools.TraceF("\tColor Diffuse={0}, Ambiant={1}, Specular={2}, Transparency={3}", (object) mMaterial.DiffuseColor.ToString(), (object) mMaterial.AmbientColor.ToString(), (object) mMaterial.SpecularColor.ToString(), (object) mMaterial.Transparency);
+      DBTools.TraceF("Associate material \"{0}\" {1} {{{2}}}, {3}", mMaterial.Name, mMaterial.MaterialIndex, mMaterial.Id, inMTMatId);
+      DBTools.TraceF("\tColor Diffuse={0}, Ambiant={1}, Specular={2}, Transparency={3}", mMaterial.DiffuseColor.ToString(), mMaterial.AmbientColor.ToString(), mMaterial.SpecularColor.ToString(), mMaterial.Transparency);
       Rhino.DocObjects.Texture[] textures = mMaterial.GetTextures();
       if (textures != null && textures.GetLength(0) > 0)
       {
-        DBTools.TraceF("\tHas {0} textures", (object) Convert.ToInt32(textures.GetLength(0)));
+        DBTools.TraceF("\tHas {0} textures", textures.GetLength(0));
         for (int index = 0; index < textures.GetLength(0); ++index)
         {
           Rhino.DocObjects.Texture texture = textures[index];
           string str = texture.FileReference.FullPath;
-          DBTools.TraceF("\t\t{0}, Type={1}, Channel={2}", (object) str, (object) texture.TextureType, (object) texture.MappingChannelId);
+          DBTools.TraceF("\t\t{0}, Type={1}, Channel={2}", str, texture.TextureType, texture.MappingChannelId);
           if (texture.ApplyUvwTransform && !DLTools.IsIdentity(texture.UvwTransform))
-            DBTools.TraceF("\t\tTransform {0}", (object) texture.UvwTransform);
-          DBTools.TraceF("\t\tWrap U={0}, V={1}, W={2}", (object) texture.WrapU, (object) texture.WrapV, (object) texture.WrapW);
+            DBTools.TraceF("\t\tTransform {0}", texture.UvwTransform);
+          DBTools.TraceF("\t\tWrap U={0}, V={1}, W={2}", texture.WrapU, texture.WrapV, texture.WrapW);
         }
       }
       NameValueCollection userStrings = mMaterial.GetUserStrings();
       if (userStrings == null || !userStrings.HasKeys())
         return;
-      DBTools.TraceF("\t\tUser strings {0}", (object) userStrings);
+      DBTools.TraceF("\t\tUser strings {0}", userStrings);
     }
   }
 }
