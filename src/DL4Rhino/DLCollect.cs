@@ -57,7 +57,7 @@ namespace DL4Rhino
         if (obj.ObjectType == ObjectType.InstanceReference)
         {
           InstanceObject instance = obj as InstanceObject;
-          if (!(obj is InstanceObject))
+          if (instance == null)
             throw new NullReferenceException("DL4Rhino.DLCollect.CollectScan - instance is null");
 
           InstanceDefinition definition = instance.InstanceDefinition;

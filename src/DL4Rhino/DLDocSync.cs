@@ -866,8 +866,6 @@ public class DLDocSync : DLProgressCallback, IDisposable
         SetTimeStamp(inObjectId);
     }
 
-}
-
-; // DLDocSync
+} // DLDocSync
 
 } // DL4Rhino

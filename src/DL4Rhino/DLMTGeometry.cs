@@ -118,8 +118,7 @@ namespace DL4Rhino
         AddGeometry(instanceContent, obj.InstanceXform);
       }
       else {
-        RenderPrimitiveList renderPrimitives = null;
-        renderPrimitives = inObject.GetRenderPrimitiveList(inCollector.mViewportInfo, inCollector.mDisplayPipelineAttributes);
+        RenderPrimitiveList renderPrimitives = inObject.GetRenderPrimitiveList(inCollector.mViewportInfo, inCollector.mDisplayPipelineAttributes);
         if (null != renderPrimitives) {
           for (int renderPrimIndex = 0; renderPrimIndex < renderPrimitives.Count; ++renderPrimIndex) {
             Rhino.Geometry.Mesh renderPrimitiveMesh = renderPrimitives.Mesh(renderPrimIndex);
@@ -138,7 +137,7 @@ namespace DL4Rhino
               matID = inCollector.mMatDB.GetMTMaterialId(material, out mappingMode);
               Texture texture = material.GetBitmapTexture();
               Transform texTransform = (null != texture && texture.ApplyUvwTransform) ? texture.UvwTransform : Rhino.Geometry.Transform.Identity;
-              this.AddMesh(renderPrimitiveMesh, matID, -1, texTransform, mappingMode);
+              this.AddMesh(renderPrimitiveMesh, matID, DLMaterialDB.MATERIAL_UNDEFINED, texTransform, mappingMode);
             }
           }
           return;

@@ -170,7 +170,6 @@ namespace DL4Rhino
         Rhino.Geometry.Vector3d n = new Rhino.Geometry.Vector3d();
         Rhino.Geometry.Point3d pt;
         Rhino.Geometry.Point2f[] pts = new Rhino.Geometry.Point2f[4];
-        Rhino.Geometry.Point2f pt2;
         for (int f = 0; f < nbFace; ++f) {
           Rhino.Geometry.MeshFace face = mMesh.Faces.GetFace(f);
           if (null != nmls) n = (Rhino.Geometry.Vector3d)nmls[f];
@@ -191,8 +190,7 @@ namespace DL4Rhino
               if (null != nmls)
                 pt = WcsBoxMapping(pt, n);
               if (tr) pt = mUVMatrix * pt;
-              pt2 = new Rhino.Geometry.Point2f((float)pt.X, (float)pt.Y);
-              pts[i] = pt2;
+              pts[i] = new Rhino.Geometry.Point2f((float)pt.X, (float)pt.Y);
             }
           }
           ioObjBuilder.AddUVFace(quad, pts);

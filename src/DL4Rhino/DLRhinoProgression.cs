@@ -9,7 +9,7 @@ namespace DL4Rhino
   {
     private int mProgressMeter = 0;
     private bool mEscapeKeyPressed = false;
-    private long mDelay = DateTime.Now.Ticks + 10000000;
+    private long mDelay = DateTime.Now.Ticks + TimeSpan.TicksPerSecond;
 
     public
     DLRhinoProgression (uint inDocSerialNumber) : base (inDocSerialNumber)

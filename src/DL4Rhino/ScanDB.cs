@@ -107,7 +107,6 @@ namespace DL4Rhino
           continue;
         }
 
-        Mesh lMesh = new Mesh();
         obj.CreateMeshes(MeshType.Render, lMeshingParameters, false);
         Mesh[] lSubMeshes = obj.GetMeshes(MeshType.Render);
 
