@@ -77,9 +77,9 @@ namespace DL4Rhino
 			return mName.GetHashCode() + mId.GetHashCode() + mViewMatrix.GetHashCode();
 		}
 
-		public void Setup(HandleRef mSynchronizer)
+		public void Setup(HandleRef inSynchronizer)
 		{
-			DLNativeBridge.DLRhinoNative_SetupView(mSynchronizer, this.mName, this.mId.ToString(), this.mViewMatrix.ToFloatArray(true), this.mTimeStamp);
+			DLNativeBridge.DLRhinoNative_SetupView(inSynchronizer, this.mName, this.mId.ToString(), this.mViewMatrix.ToFloatArray(true), this.mTimeStamp);
 		}
 
 		private string mName;

@@ -28,7 +28,7 @@ namespace DL4Rhino
 
             Title = DLStrings.DLRhinoOptionDialogTitle;
             string fullResourcePath = Path.Combine(DL4RhinoPlugin.sResourcePath, "DL4RhinoSplashScreen.png");
-            var	logo = new Eto.Forms.Label { Text = statusString };
+            var statusLabel = new Eto.Forms.Label { Text = statusString };
             var okButton = new Button { Text = DLStrings.DLRhinoOk };
             okButton.Click += (sender, e) => this.Close();
 
@@ -44,7 +44,7 @@ namespace DL4Rhino
                 Spacing = new Size(10, 5),
                 Rows = {
 
-                    new TableRow (logo, null, okButton)
+                    new TableRow (statusLabel, null, okButton)
 
                 }
             };

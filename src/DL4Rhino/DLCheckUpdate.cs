@@ -7,7 +7,7 @@ namespace DL4Rhino
 {
   public class DLCheckUpdate
   {
-    private static bool mChecked = false;
+    private static bool sChecked = false;
 
     public
     DLCheckUpdate ()
@@ -17,11 +17,11 @@ namespace DL4Rhino
     public static void
     CheckUpdate ()
     {
-      if (mChecked)
+      if (sChecked)
       {
         return;
       }
-      mChecked = true;
+      sChecked = true;
 
       try
       {

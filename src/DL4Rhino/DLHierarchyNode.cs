@@ -103,10 +103,10 @@ namespace DL4Rhino
                 }
 
                 lLayerNode = new DLHierarchyNode();
-                string lst = "";
+                string lCollapseKey = "";
                 if (mDocSync.mOptions.mMerge == DLOptions.EMerge.kMergeByMaterial || mDocSync.mOptions.mMerge == DLOptions.EMerge.kMergeByLayer)
-                    lst = "Hidden";                
-                lLayerNode.Init(mDocSync, lName, lParent, inTimeStamp: 1, inCollapseKey: lst, inCollapseValue: 0);
+                    lCollapseKey = "Hidden";                
+                lLayerNode.Init(mDocSync, lName, lParent, inTimeStamp: 1, inCollapseKey: lCollapseKey, inCollapseValue: 0);
 
                 mLayersNodes[inLayer] = lLayerNode;
             }

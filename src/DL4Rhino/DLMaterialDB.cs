@@ -7,7 +7,7 @@ namespace DL4Rhino
     public static int MATERIAL_UNDEFINED = -1;
     private DLDocSync mDoc;
     private Rhino.DocObjects.Material mBackFacesMaterial;
-    private Dictionary<MTMaterial, int> mMapMatGuid2MTMatId = new Dictionary<MTMaterial, int>();
+    private Dictionary<MTMaterial, int> mMapMTMaterial2MTMatId = new Dictionary<MTMaterial, int>();
     private int currentMTMatId = 1;
 
     public DLMaterialDB(DLDocSync inDoc)
@@ -19,12 +19,12 @@ namespace DL4Rhino
     {
       MTMaterial mtMaterial = new MTMaterial(inMaterial);
       int outMTMatId;
-      if (!mMapMatGuid2MTMatId.TryGetValue(mtMaterial, out outMTMatId))
+      if (!mMapMTMaterial2MTMatId.TryGetValue(mtMaterial, out outMTMatId))
       {
         outMTMatId = currentMTMatId++;
         if (mDoc != null)
           mtMaterial.CreateMTMaterial(mDoc, outMTMatId);
-        mMapMatGuid2MTMatId.Add(mtMaterial, outMTMatId);
+        mMapMTMaterial2MTMatId.Add(mtMaterial, outMTMatId);
       }
       outMappingMode = mtMaterial.mTextureProjectionMode;
       return outMTMatId;
@@ -50,8 +50,8 @@ namespace DL4Rhino
 
     public void Verbose()
     {
-      foreach (KeyValuePair<MTMaterial, int> matGuid2MtMatId in mMapMatGuid2MTMatId)
-        matGuid2MtMatId.Key.Verbose(matGuid2MtMatId.Value);
+      foreach (KeyValuePair<MTMaterial, int> mtMaterial2MTMatId in mMapMTMaterial2MTMatId)
+        mtMaterial2MTMatId.Key.Verbose(mtMaterial2MTMatId.Value);
     }
   }
 }

@@ -41,7 +41,7 @@ namespace DL4Rhino
         // Hierarchy section
         //
         [DllImport("DLRhinoNative", EntryPoint = "DLRhinoNative_CreateHierarchyNode")]
-        public static extern System.IntPtr DLRhinoNative_CreateHierarchyNode(System.Runtime.InteropServices.HandleRef inSynchronizer, System.IntPtr inParentNode, string inParentGuid, [MarshalAs(UnmanagedType.LPWStr)] string inName, string inGuid, ulong inTimeStamp, string inCollapseKey, ulong mCollapseValue);
+        public static extern System.IntPtr DLRhinoNative_CreateHierarchyNode(System.Runtime.InteropServices.HandleRef inSynchronizer, System.IntPtr inParentNode, string inParentGuid, [MarshalAs(UnmanagedType.LPWStr)] string inName, string inGuid, ulong inTimeStamp, string inCollapseKey, ulong inCollapseValue);
         
         [DllImport("DLRhinoNative", EntryPoint = "DLRhinoNative_SetupView")]
         public static extern void DLRhinoNative_SetupView(System.Runtime.InteropServices.HandleRef inSynchronizer, [MarshalAs(UnmanagedType.LPWStr)] string inName, string inId, float[] inMatrix, ulong inTimeStamp);
@@ -50,10 +50,10 @@ namespace DL4Rhino
         // Data section
         //
         [DllImport("DLRhinoNative", EntryPoint = "DLRhinoNative_CreateDataNode")]
-        public static extern void DLRhinoNative_CreateDataNode(System.Runtime.InteropServices.HandleRef inSynchronizer, string inObjectGuid, string inParenGuid, string inInstanceGuid, ulong inTimeStamp, bool inIgnoreTime);
+        public static extern void DLRhinoNative_CreateDataNode(System.Runtime.InteropServices.HandleRef inSynchronizer, string inObjectGuid, string inParentGuid, string inInstanceGuid, ulong inTimeStamp, bool inIgnoreTime);
         
         [DllImport("DLRhinoNative", EntryPoint = "DLRhinoNative_SetDataNode")]
-        public static extern void DLRhinoNative_SetDataNode(System.Runtime.InteropServices.HandleRef inSynchronizer, string inObjectGuid, [MarshalAs(UnmanagedType.LPWStr)] string inName, bool inOptimize, [MarshalAs(UnmanagedType.LPWStr)] string inCollapseKey, ulong mCollapseValue);
+        public static extern void DLRhinoNative_SetDataNode(System.Runtime.InteropServices.HandleRef inSynchronizer, string inObjectGuid, [MarshalAs(UnmanagedType.LPWStr)] string inName, bool inOptimize, [MarshalAs(UnmanagedType.LPWStr)] string inCollapseKey, ulong inCollapseValue);
         
         [DllImport("DLRhinoNative", EntryPoint = "DLRhinoNative_SetInstance")]
         public static extern void DLRhinoNative_SetInstance(System.Runtime.InteropServices.HandleRef inSynchronizer, string inObjectGuid, string inInstanceGuid, float[] inMatrix);

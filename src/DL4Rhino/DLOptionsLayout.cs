@@ -220,8 +220,8 @@ namespace DL4Rhino
             mCheckTMMaterials.Checked = options.mUseTwinmotionMaterials;
 
             mCheckExcludeObjectSmaller.Checked = options.mExcludeObjectSmaller;
-            double ns = (options.mSmallerSize / DLTools.ScaleFromUnit(mDocSync.mDoc.ModelUnitSystem));
-            mTextBoxExcludeObjectSmaller.Text = $"{ns:G4}";
+            double smallerSize = options.mSmallerSize / DLTools.ScaleFromUnit(mDocSync.mDoc.ModelUnitSystem);
+            mTextBoxExcludeObjectSmaller.Text = $"{smallerSize:G4}";
             mLabelUnit.Text = mDocSync.mDoc.GetUnitSystemName(true, false, true, true);
 
             mCheckOptimize.Checked = options.mOptimizeGeometry;
@@ -241,9 +241,9 @@ namespace DL4Rhino
                 return false;
             options.mUseTwinmotionMaterials = mCheckTMMaterials.Checked.Value;
             options.mExcludeObjectSmaller = mCheckExcludeObjectSmaller.Checked.Value;
-            if (!double.TryParse(mTextBoxExcludeObjectSmaller.Text, out double exluceSmall))
+            if (!double.TryParse(mTextBoxExcludeObjectSmaller.Text, out double smallerSize))
                 return false;
-            options.mSmallerSize = exluceSmall * DLTools.ScaleFromUnit(mDocSync.mDoc.ModelUnitSystem);
+            options.mSmallerSize = smallerSize * DLTools.ScaleFromUnit(mDocSync.mDoc.ModelUnitSystem);
             options.mOptimizeGeometry = mCheckOptimize.Checked.Value;
             if (!Enum.TryParse(mDropDownMeshing.SelectedKey, out options.mMeshingQuality))
                 return false;
@@ -338,18 +338,18 @@ namespace DL4Rhino
 
         public override bool OnActivate(bool active)
         {
-            return m_page_control == null || m_page_control.OnActivate(active);
+            return mPageControl == null || mPageControl.OnActivate(active);
         }
 
         public override bool OnApply()
         {
-            return m_page_control == null || m_page_control.OnApply();
+            return mPageControl == null || mPageControl.OnApply();
         }
 
         public override void OnCancel()
         {
-            if (m_page_control != null)
-                m_page_control.OnCancel();
+            if (mPageControl != null)
+                mPageControl.OnCancel();
         }
 
 
@@ -366,13 +366,13 @@ namespace DL4Rhino
         {
             get
             {
-                if (m_page_control == null)
-                    m_page_control = new DLOptionsPageControl(mDocSync);
-                return m_page_control;
+                if (mPageControl == null)
+                    mPageControl = new DLOptionsPageControl(mDocSync);
+                return mPageControl;
             }
         }
 
-        DLOptionsPageControl m_page_control;
+        DLOptionsPageControl mPageControl;
         DLDocSync mDocSync;
         System.Drawing.Image mPageImage;
     }
@@ -471,11 +471,9 @@ namespace DL4Rhino
 
         public ArchivableDictionary AsArchivableDictionary()
         {
-            bool isWriteOk = true;
             var dic = new ArchivableDictionary(mVersion, "DLOptions");
 
-            if (!(isWriteOk 
-                & dic.SetEnumValue("Merge", mMerge)
+            if (!(dic.SetEnumValue("Merge", mMerge)
                 & dic.Set("SendBIMData", mSendBIMData)
                 & dic.Set("UseTwinmotionMaterials", mUseTwinmotionMaterials)
                 & dic.Set("UseTwinmotionObjects", mUseTwinmotionObjects)

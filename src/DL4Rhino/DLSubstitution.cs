@@ -41,7 +41,7 @@ namespace DL4Rhino
     /// <summary>
     /// table containing substitutions for material name
     /// </summary>
-    static Dictionary<string, DLSubstitution> sSubstititions;
+    static Dictionary<string, DLSubstitution> sSubstitutions;
 
     /// <summary>
     /// table containing translations for material name
@@ -57,8 +57,8 @@ namespace DL4Rhino
     /// </summary>
     public static void LoadTable()
     {
-      if (null == DLSubstitution.sSubstititions) {
-        DLSubstitution.sSubstititions = new Dictionary<string, DLSubstitution>();
+      if (null == DLSubstitution.sSubstitutions) {
+        DLSubstitution.sSubstitutions = new Dictionary<string, DLSubstitution>();
         string p = System.IO.Path.Combine(DL4RhinoPlugin.sResourcePath, "Rhino - Materials substitutions.csv");
         List<string[]> tab = null;
         try {
@@ -66,7 +66,7 @@ namespace DL4Rhino
         }
         catch(Exception) {
           RhinoApp.WriteLine("Error when reading material substitution file \"{0}\"", p);
-          DLSubstitution.sSubstititions = null;
+          DLSubstitution.sSubstitutions = null;
           throw;
         }
 
@@ -92,13 +92,13 @@ namespace DL4Rhino
 
                 substitution.mLine = line;
 
-                DLSubstitution inDatabase;
-                if(DLSubstitution.sSubstititions.TryGetValue(rhName, out inDatabase)) {
-                  RhinoApp.WriteLine("DL4Rhino.DLSubstitution.LoadTable - Line {0}:Material name \"{1}\" already defined at line {2}", line, rhName, inDatabase.mLine);
-                  DBTools.DebugF("DL4Rhino.DLSubstitution.LoadTable - Line {0}:Material name \"{1}\" already defined at line {2}", line, rhName, inDatabase.mLine);
+                DLSubstitution existing;
+                if(DLSubstitution.sSubstitutions.TryGetValue(rhName, out existing)) {
+                  RhinoApp.WriteLine("DL4Rhino.DLSubstitution.LoadTable - Line {0}:Material name \"{1}\" already defined at line {2}", line, rhName, existing.mLine);
+                  DBTools.DebugF("DL4Rhino.DLSubstitution.LoadTable - Line {0}:Material name \"{1}\" already defined at line {2}", line, rhName, existing.mLine);
                 }
                 else
-                  DLSubstitution.sSubstititions.Add(rhName, substitution);
+                  DLSubstitution.sSubstitutions.Add(rhName, substitution);
               }
             }
           }
@@ -106,10 +106,10 @@ namespace DL4Rhino
         catch(Exception) {
           RhinoApp.WriteLine("Error at line {0} when reading material substitution file", line);
           DBTools.DebugF("Error at line {0} when reading material substitution file", line);
-          DLSubstitution.sSubstititions = null;
+          DLSubstitution.sSubstitutions = null;
           throw;
         }
-        DBTools.TraceF("{0} materials substitution readed, {1} substitutions created", line, DLSubstitution.sSubstititions.Count);
+        DBTools.TraceF("{0} materials substitution readed, {1} substitutions created", line, DLSubstitution.sSubstitutions.Count);
 
         DLSubstitution.sTranslations = new Dictionary<string, string>();
         try {
@@ -137,7 +137,7 @@ namespace DL4Rhino
         catch(Exception) {
           RhinoApp.WriteLine("Error at line {0} when reading material translation file", line);
           DBTools.DebugF("Error at line {0} when reading material translation file", line);
-          DLSubstitution.sSubstititions = null;
+          DLSubstitution.sSubstitutions = null;
           throw;
         }
         DBTools.TraceF("{0} materials translations readed", DLSubstitution.sTranslations.Count);
@@ -154,7 +154,7 @@ namespace DL4Rhino
           matName = convertedMatName;
         } 
         DLSubstitution substitution;
-        if (sSubstititions.TryGetValue(matName, out substitution)) {
+        if (sSubstitutions.TryGetValue(matName, out substitution)) {
           return substitution;
         }
       }
