@@ -5,47 +5,47 @@ namespace DL4Rhino
 {
   public class DLMaterialDB {
     public static int MATERIAL_UNDEFINED = -1;
-    private DLDocSync mDoc;
+    private DLDocSync mDocSync;
     private Rhino.DocObjects.Material mBackFacesMaterial;
     private Dictionary<MTMaterial, int> mMapMTMaterial2MTMatId = new Dictionary<MTMaterial, int>();
-    private int currentMTMatId = 1;
+    private int mCurrentMTMatId = 1;
 
-    public DLMaterialDB(DLDocSync inDoc)
+    public DLMaterialDB(DLDocSync inDocSync)
     {
-      mDoc = inDoc;
+      mDocSync = inDocSync;
     }
 
     public int GetMTMaterialId(Rhino.DocObjects.Material inMaterial, out MTMaterial.EMappingMode outMappingMode)
     {
       MTMaterial mtMaterial = new MTMaterial(inMaterial);
-      int outMTMatId;
-      if (!mMapMTMaterial2MTMatId.TryGetValue(mtMaterial, out outMTMatId))
+      int mtMatId;
+      if (!mMapMTMaterial2MTMatId.TryGetValue(mtMaterial, out mtMatId))
       {
-        outMTMatId = currentMTMatId++;
-        if (mDoc != null)
-          mtMaterial.CreateMTMaterial(mDoc, outMTMatId);
-        mMapMTMaterial2MTMatId.Add(mtMaterial, outMTMatId);
+        mtMatId = mCurrentMTMatId++;
+        if (mDocSync != null)
+          mtMaterial.CreateMTMaterial(mDocSync, mtMatId);
+        mMapMTMaterial2MTMatId.Add(mtMaterial, mtMatId);
       }
       outMappingMode = mtMaterial.mTextureProjectionMode;
-      return outMTMatId;
+      return mtMatId;
     }
 
-    public void CreateMTMaterials(DLDocSync inDoc) {
+    public void CreateMTMaterials(DLDocSync inDocSync) {
     }
 
     public int GetBackFaceMaterialId()
     {
-      if (mBackFacesMaterial == null || mBackFacesMaterial.DiffuseColor != mDoc.mOptions.mBackFaceColor)
+      if (mBackFacesMaterial == null || mBackFacesMaterial.DiffuseColor != mDocSync.mOptions.mBackFaceColor)
       {
         mBackFacesMaterial = new Rhino.DocObjects.Material();
         mBackFacesMaterial.Name = "BackFaces";
-        mBackFacesMaterial.DiffuseColor = mDoc.mOptions.mBackFaceColor;
+        mBackFacesMaterial.DiffuseColor = mDocSync.mOptions.mBackFaceColor;
         mBackFacesMaterial.AmbientColor = System.Drawing.Color.White;
         mBackFacesMaterial.SpecularColor = System.Drawing.Color.White;
         mBackFacesMaterial.Transparency = 0.0;
       }
-      MTMaterial.EMappingMode outMappingMode;
-      return GetMTMaterialId(mBackFacesMaterial, out outMappingMode);
+      MTMaterial.EMappingMode mappingMode;
+      return GetMTMaterialId(mBackFacesMaterial, out mappingMode);
     }
 
     public void Verbose()

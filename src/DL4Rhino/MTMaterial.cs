@@ -134,26 +134,26 @@ namespace DL4Rhino
       return DLTools.GuidFromStringMD5(str);
     }
 
-    private void AddTexture(DLDocSync inDoc, HandleRef mtMaterial, Rhino.DocObjects.Texture t)
+    private void AddTexture(DLDocSync inDocSync, HandleRef mtMaterial, Rhino.DocObjects.Texture t)
     {
       if (t == null || !t.Enabled)
         return;
-      string fileName = inDoc.mDoc.FindFile(t.FileName);
+      string fileName = inDocSync.mDoc.FindFile(t.FileName);
       if (fileName == null)
         fileName = t.FileName;
-      if (inDoc.mOptions.mUsePort && !string.IsNullOrWhiteSpace(inDoc.mOptions.mTexturePath))
-        fileName = inDoc.mOptions.mTexturePath + fileName;
+      if (inDocSync.mOptions.mUsePort && !string.IsNullOrWhiteSpace(inDocSync.mOptions.mTexturePath))
+        fileName = inDocSync.mOptions.mTexturePath + fileName;
       bool transparency = mMaterial.AlphaTransparency;
       DLNativeBridge.DLRhinoNative_Material_SetTextures(mtMaterial, fileName, (int) t.TextureType, t.WrapU == TextureUvwWrapping.Clamp, t.WrapV == TextureUvwWrapping.Clamp, t.WrapW == TextureUvwWrapping.Clamp, transparency, t.UvwTransform.ToFloatArray(true));
     }
 
-    public void CreateMTMaterial(DLDocSync inDoc, int inMTMatId)
+    public void CreateMTMaterial(DLDocSync inDocSync, int inMTMatId)
     {
       string name = mMaterial.Name;
       if (name == null)
         name = "Material #" + inMTMatId.ToString();
       Guid guid = GuidFromHashCode();
-      HandleRef mtMaterial = new HandleRef(this, DLNativeBridge.DLRhinoNative_Material_New(inDoc.mSynchronizer, name, inMTMatId, guid.ToString(), mTimeStamp));
+      HandleRef mtMaterial = new HandleRef(this, DLNativeBridge.DLRhinoNative_Material_New(inDocSync.mSynchronizer, name, inMTMatId, guid.ToString(), mTimeStamp));
       if (mtMaterial.Handle == IntPtr.Zero)
         throw new ArgumentException("DL4Rhino.MTMaterial.CreateMTMaterial - MT material is null");
       
@@ -167,11 +167,11 @@ namespace DL4Rhino
 
       DLNativeBridge.DLRhinoNative_Material_SetValues(mtMaterial, argb, mMaterial.AmbientColor.ToArgb(), mMaterial.SpecularColor.ToArgb(), mMaterial.Reflectivity, mMaterial.IndexOfRefraction, transparency);
       
-      AddTexture(inDoc, mtMaterial, mMaterial.GetBitmapTexture());
-      AddTexture(inDoc, mtMaterial, mMaterial.GetBumpTexture());
-      AddTexture(inDoc, mtMaterial, mMaterial.GetTransparencyTexture());
+      AddTexture(inDocSync, mtMaterial, mMaterial.GetBitmapTexture());
+      AddTexture(inDocSync, mtMaterial, mMaterial.GetBumpTexture());
+      AddTexture(inDocSync, mtMaterial, mMaterial.GetTransparencyTexture());
       
-      if (inDoc.mOptions.mUseTwinmotionMaterials)
+      if (inDocSync.mOptions.mUseTwinmotionMaterials)
       {
         DLSubstitution substitution = DLSubstitution.GetSubstitution(mMaterial);
         if (substitution != null)
