@@ -88,28 +88,28 @@ namespace DL4Rhino
 
     private static int GetTextureHashCode(Rhino.DocObjects.Texture t)
     {
-      int num = 0;
+      int hash = 0;
       if (t != null)
       {
         if (t.FileName != null)
-          num += t.FileName.GetHashCode();
-        num += t.WrapU.GetHashCode() + t.WrapV.GetHashCode() + t.WrapW.GetHashCode();
-        num += t.UvwTransform.GetHashCode();
+          hash += t.FileName.GetHashCode();
+        hash += t.WrapU.GetHashCode() + t.WrapV.GetHashCode() + t.WrapW.GetHashCode();
+        hash += t.UvwTransform.GetHashCode();
       }
-      return num;
+      return hash;
     }
 
     public override int GetHashCode()
     {
-      int num = 0;
+      int hash = 0;
       if (mMaterial != null)
       {
-        num = num + mMaterial.DiffuseColor.GetHashCode() + mMaterial.AmbientColor.GetHashCode() + mMaterial.SpecularColor.GetHashCode() + Math.Floor(mMaterial.Reflectivity * kTolerance + 0.5).GetHashCode() + Math.Floor(mMaterial.IndexOfRefraction * kTolerance + 0.5).GetHashCode() + Math.Floor(mMaterial.Transparency * kTolerance + 0.5).GetHashCode();
+        hash = hash + mMaterial.DiffuseColor.GetHashCode() + mMaterial.AmbientColor.GetHashCode() + mMaterial.SpecularColor.GetHashCode() + Math.Floor(mMaterial.Reflectivity * kTolerance + 0.5).GetHashCode() + Math.Floor(mMaterial.IndexOfRefraction * kTolerance + 0.5).GetHashCode() + Math.Floor(mMaterial.Transparency * kTolerance + 0.5).GetHashCode();
         if (mMaterial.Name != null)
-          num += mMaterial.Name.GetHashCode();
-        num += GetTextureHashCode(mMaterial.GetBitmapTexture()) + GetTextureHashCode(mMaterial.GetBumpTexture()) + GetTextureHashCode(mMaterial.GetTransparencyTexture());
+          hash += mMaterial.Name.GetHashCode();
+        hash += GetTextureHashCode(mMaterial.GetBitmapTexture()) + GetTextureHashCode(mMaterial.GetBumpTexture()) + GetTextureHashCode(mMaterial.GetTransparencyTexture());
       }
-      return num;
+      return hash;
     }
 
     public static string StringForTexture(Rhino.DocObjects.Texture t)
@@ -190,8 +190,8 @@ namespace DL4Rhino
         for (int index = 0; index < textures.GetLength(0); ++index)
         {
           Rhino.DocObjects.Texture texture = textures[index];
-          string str = texture.FileReference.FullPath;
-          DBTools.TraceF("\t\t{0}, Type={1}, Channel={2}", str, texture.TextureType, texture.MappingChannelId);
+          string fullPath = texture.FileReference.FullPath;
+          DBTools.TraceF("\t\t{0}, Type={1}, Channel={2}", fullPath, texture.TextureType, texture.MappingChannelId);
           if (texture.ApplyUvwTransform && !DLTools.IsIdentity(texture.UvwTransform))
             DBTools.TraceF("\t\tTransform {0}", texture.UvwTransform);
           DBTools.TraceF("\t\tWrap U={0}, V={1}, W={2}", texture.WrapU, texture.WrapV, texture.WrapW);
